@@ -44,7 +44,7 @@ namespace RALNOVAN
             List<Type> seeks = new List<Type>() { typeof(DBText), typeof(MText), typeof(AttributeDefinition), typeof(AttributeReference) };
             string kw = "";
             ObjectId tmpid = inc_id;
-            PromptStatus res = Vars.GetNestedEntity(ref inc_id, seeks, "", ref kw, "\nSpecify increase-entity", "\nText, Mtext, Attribute only", rejectPass: true, ids);
+            PromptStatus res = Vars.GetNestedEntity(ref inc_id, seeks, "", ref kw, "\nSpecify increase-entity", "\nText, Mtext, Attribute only", Changeable: true, ids);
             while (res == PromptStatus.OK)
             {
                 // The picked entity itself leaves ids. Its block, if any, is added in its place.
@@ -86,7 +86,7 @@ namespace RALNOVAN
                 else { if (!ids.Contains(ownerid)) { ids.Add(ownerid); } }
                 if (multiple == false) break;
                 if(inc_id!= ObjectId.Null) { tmpid = inc_id; }
-                res = Vars.GetNestedEntity(ref inc_id, seeks, "", ref kw, "\nSpecify increase-entity", "\nText, Mtext, Attribute only", rejectPass: true, ids);
+                res = Vars.GetNestedEntity(ref inc_id, seeks, "", ref kw, "\nSpecify increase-entity", "\nText, Mtext, Attribute only", Changeable: true, ids);
             }
             // If the last prompt left inc_id null, the last accepted pick is returned.
             if (inc_id == ObjectId.Null && tmpid != ObjectId.Null) inc_id = tmpid;

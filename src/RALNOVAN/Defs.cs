@@ -5,13 +5,9 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 using velbevex.ACIColor;
 using Autodesk.AutoCAD.EditorInput;
-using static lorlaVik.Reports;
 using static lorlaVik.Regs;
 using static lorlaVik.Vars;
-using static lorlaVik.Xdatas;
-using static lorlaVik.Layers;
 using static lorlaVik.Ents;
-using static lorlaVik.Sys;
 using Autodesk.AutoCAD.Runtime;
 
 namespace RALNOVAN

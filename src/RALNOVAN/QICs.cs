@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
+using lorlaVik;
 using ErrorStatus = Autodesk.AutoCAD.Runtime.ErrorStatus;
 namespace RALNOVAN
 {

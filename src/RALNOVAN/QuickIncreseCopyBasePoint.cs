@@ -5,6 +5,8 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
+using lorlaVik;
+using Core = Autodesk.AutoCAD.ApplicationServices.Core;
 using Exception = System.Exception;
 
 namespace RALNOVAN

@@ -6,6 +6,8 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Runtime;
+using lorlaVik;
+using Core = Autodesk.AutoCAD.ApplicationServices.Core;
 using ErrorStatus = Autodesk.AutoCAD.Runtime.ErrorStatus;
 using Exception = System.Exception;
 

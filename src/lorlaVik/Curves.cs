@@ -75,7 +75,7 @@ namespace lorlaVik
         /// <summary>
         /// With extend set, the distance may be measured to the curve's extension.
         /// </summary>
-        public static double MinDist(this Curve cv, Point3d p, bool extend)
+        public static double MinDist(this Curve cv, Point3d p, bool extend = false)
         {
             Point3d p1 = cv.GetClosestPointTo(p, extend);
             return p.DistanceTo(p1);

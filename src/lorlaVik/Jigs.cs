@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.PlottingServices;
 using System.Data;
 using AcadApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 

@@ -271,7 +271,7 @@ namespace lorlaVik
         /// <param name="text"></param>
         /// <param name="increment"></param>
         /// <returns></returns>
-        public static string Increase(string text, double increment = 1, int dec = 3 )
+        public static string Increase(this string text, double increment = 1, int dec = 3 )
         {
             // if no numbers then add number at the end
             if (text.Where(n => char.IsNumber(n)).Count() == 0)

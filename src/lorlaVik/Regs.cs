@@ -163,7 +163,7 @@ namespace lorlaVik
             return result.Split(splitter);
 
         }
-        public static bool GetTrueFalse(string path, string kname, bool value)
+        public static bool GetTrueFalse(string path, string kname, bool value = false)
         {
             ModifyRegistry regs = new ModifyRegistry(path);
             int sw = 1;

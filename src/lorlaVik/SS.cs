@@ -6,7 +6,7 @@ using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace lorlaVik
 {
-    public class SS
+    public static class SS
     {
         /// <summary>
         /// Appends to the current space of db inside the caller's transaction, and the caller must
@@ -229,7 +229,7 @@ namespace lorlaVik
         /// </summary>
         /// <param name="id">当前id对象</param>
         /// <param name="tr">当前的事务</param>
-        public static void Hightlight(ObjectId id, Transaction tr = null)
+        public static void Hightlight(this ObjectId id, Transaction tr = null)
         {
             if (tr == null)
             {
@@ -258,7 +258,7 @@ namespace lorlaVik
         /// </summary>
         /// <param name="ids">当前id对象集</param>
         /// <param name="tr">当前的事务</param>
-        public static void Hightlight(ObjectIdCollection ids, Transaction tr = null)
+        public static void Hightlight(this ObjectIdCollection ids, Transaction tr = null)
         {
             // Each id is handled separately. Without tr, every id gets its own transaction.
             foreach (ObjectId id in ids)
@@ -272,7 +272,7 @@ namespace lorlaVik
         /// </summary>
         /// <param name="ids">当前id对象集</param>
         /// <param name="tr">当前的事务</param>
-        public static void UnHightlight(ObjectIdCollection ids, Transaction tr = null)
+        public static void UnHightlight(this ObjectIdCollection ids, Transaction tr = null)
         {
             foreach (ObjectId id in ids)
             {
@@ -285,7 +285,7 @@ namespace lorlaVik
         /// </summary>
         /// <param name="id">当前id对象</param>
         /// <param name="tr">当前的事务</param>
-        public static void UnHightlight(ObjectId id, Transaction tr = null)
+        public static void UnHightlight(this ObjectId id, Transaction tr = null)
         {
             if (tr == null)
             {

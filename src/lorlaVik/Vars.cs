@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.Geometry;
 using System;
 using IO = System.IO;
 using Windows = System.Windows.Forms;
-using welsaNix;
 
 namespace lorlaVik
 {
