@@ -55,7 +55,7 @@ namespace RALNOVAN
             Database acCurDb = HostApplicationServices.WorkingDatabase;
             Editor ed = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             // Both counts zero means the third point must still be picked. Any nonzero count makes
-            // stat OK, which skips the whole prompt-and-copy block below.
+            // stat OK, so the given counts replace the third pick and the copies are made.
             PromptStatus stat = NumberRow == 0 && NumberCol == 0 ? PromptStatus.None : PromptStatus.OK;
 
             source.Hightlight();
@@ -109,7 +109,6 @@ namespace RALNOVAN
             bool allTags= Regs.GetTrueFalse("MIVELIA\\Common\\RALNOVAN", "allTags", false);
 
 
-            if (stat == PromptStatus.None)
             {
                 JigPromptPointOptions jppo = new JigPromptPointOptions("\nSpecify third point");
                 // bspt is held in UCS coordinates, and the jig base point must be in world
@@ -128,15 +127,15 @@ namespace RALNOVAN
                 // Angle from bspt to sept. It tilts the grid in the Rotation layout.
                 var chanAng = Point3dExtensions.GetAngleTo(bspt, sept);
                 RALNOVANRectangArrayThirdPoint newJig = new RALNOVANRectangArrayThirdPoint(entities, inc_ent, bspt, sept, jppo, retkword);
-                PromptResult pt = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig);
-                stat = pt.Status;
+                PromptResult pt = stat == PromptStatus.None ? Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig) : null;
+                if (pt != null) stat = pt.Status;
 
                 if (stat == PromptStatus.Keyword)
                 {
                     retkword = pt.StringResult;
 
                 }
-                else if (stat == PromptStatus.OK)
+                else if (stat == PromptStatus.OK && pt != null)
                 {
                     NumberRow = newJig.NumberRow;
                     NumberCol = newJig.NumberCol;

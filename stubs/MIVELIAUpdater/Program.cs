@@ -4,6 +4,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using MIVELIA.Updater;
 
 namespace MIVELIAUpdater
@@ -44,11 +45,17 @@ namespace MIVELIAUpdater
 
         static void WaitForExit(int pid)
         {
-            try
+            // Polled: under mono Process.WaitForExit returns at once for a process this one didn't start.
+            while (true)
             {
-                using (var p = Process.GetProcessById(pid)) p.WaitForExit();
+                try
+                {
+                    using (var p = Process.GetProcessById(pid))
+                        if (p.HasExited) return;
+                }
+                catch (ArgumentException) { return; }  // already gone
+                Thread.Sleep(250);
             }
-            catch (ArgumentException) { /* already gone */ }
         }
 
         /// <summary>Moves the old folder aside, copies the staged one in its place, and puts the old

@@ -224,14 +224,14 @@ namespace RALNOVAN.Tests
             MiveliaUpdater.QueueInstall(Offered());
             File.WriteAllText(Path.Combine(_bundle, "old-only.txt"), "");
 
-            // The tool waits for AutoCAD's process; here one that has already exited.
-            int pid;
-            using (var gone = Process.Start("true")) { gone.WaitForExit(); pid = gone.Id; }
-            using (var tool = Process.Start(new ProcessStartInfo(PendingInstall.ToolPath, pid.ToString())
+            // The tool waits for AutoCAD's process to exit; here a process that ends a second later.
+            using (var acad = Process.Start("sleep", "1"))
+            using (var tool = Process.Start(new ProcessStartInfo(PendingInstall.ToolPath, acad.Id.ToString())
                    { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 Assert.True(tool.WaitForExit(30000));
                 Assert.Equal(0, tool.ExitCode);
+                Assert.True(acad.HasExited);
             }
 
             Assert.Equal("1.1.0", File.ReadAllText(Path.Combine(_bundle, "Contents", "RALNOVAN.dll")));

@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using lorlaVik;
+using Xunit;
+
+namespace RALNOVAN.Tests
+{
+    /// <summary>Command 123COPY driven by typed input on the AutoCAD stand-in, with the store entitlement marked paid.</summary>
+    public class CopyTests : IDisposable
+    {
+        const string Key = "MIVELIA\\Common\\RALNOVAN";
+
+        public CopyTests()
+        {
+            Regs.Set(Key, "Increment", 1.0);
+            Regs.SetTrueFalse(Key, "allTags", false);
+            Cad.SetStorePaid(true);
+        }
+
+        public void Dispose() => Cad.SetStorePaid(false);
+
+        [Fact]
+        public void J3_Manual_ChainsCopiesWithRisingNumbers()
+        {
+            var log = Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n5,-1\n\n123COPY\n0,0\n5,-1\n\n0,0\n10,0\n20,0\n30,0\n*Cancel*\n");
+            var texts = Cad.Texts();
+            Assert.Equal(new[] { "A-01", "A-02", "A-03", "A-04" }, texts.Select(t => t.TextString));
+            Assert.Equal(new[] { 0.0, 10, 20, 30 }, texts.Select(t => t.Position.X));
+            var lines = Cad.ModelSpace().OfType<Line>().OrderBy(l => l.StartPoint.X).ToArray();
+            Assert.Equal(new[] { 0.0, 10, 20, 30 }, lines.Select(l => l.StartPoint.X));
+        }
+    
+        static string At(double x, double y) =>
+            Cad.Texts().Single(t => t.Position.DistanceTo(new Point3d(x, y, 0)) < 1e-6).TextString;
+
+        [Fact]
+        public void J4_Array_NumbersEveryCellAndLeavesTheCopiesSelected()
+        {
+            var log = Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n10,5\n25,12\n123COPY\n*Cancel*\n");
+            Assert.Equal(9, Cad.Texts().Length);
+            for (int row = 0; row <= 2; row++)
+                for (int col = 0; col <= 2; col++)
+                    Assert.Equal("A-" + (1 + row * 3 + col).ToString("00"), At(col * 10, row * 5));
+            // The second run starts from the pick-first set: no selection prompt.
+            Assert.DoesNotContain("Select objects", log.Substring(log.LastIndexOf("Command: 123COPY")));
+        }
+
+        [Fact]
+        public void J4_ArraySize_GivesTheGridWithoutAThirdPick()
+        {
+            Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n10,5\nS\n2,3\n");
+            // "2,3": the first number counts columns, the second rows.
+            Assert.Equal(6, Cad.Texts().Length);
+            Assert.Equal("A-06", At(10, 10));
+            Assert.Equal("A-03", At(0, 5));
+        }
+
+        [Fact]
+        public void J5_Rotation_NumberAndOffsetAlongTheTurnedAxis()
+        {
+            Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nR\n0,0\n3,4\nO\n10\nN\n3\n");
+            Assert.Equal(4, Cad.Texts().Length);
+            Assert.Equal("A-02", At(6, 8));
+            Assert.Equal("A-04", At(18, 24));
+        }
+
+        [Fact]
+        public void J6_Curve_CopiesAtTheCurvesInOrder()
+        {
+            var log = Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n4,-1\n\nLINE\n10,0\n20,0\n\nARC\n40,0\n35,5\n30,0\n"
+                + "123COPY\n0,0\n2,-1\n\nC\n0,0\nW 9,-1 41,6\n\n");
+            Assert.Equal(new[] { "A-01", "A-02", "A-03" }, Cad.Texts().Select(t => t.TextString));
+            Assert.Equal("A-02", At(10, 0));
+            Assert.Equal("A-03", At(30, 0));
+            Assert.Equal(3, Cad.ModelSpace().OfType<Line>().Count(l => l.Length < 5));
+        }
+
+        [Fact]
+        public void J7_Increment_IsKeptForTheNextRun()
+        {
+            Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nI\n5\n0,0\n10,0\n*Cancel*\n");
+            Assert.Equal("A-06", At(10, 0));
+            Assert.Equal(5.0, Regs.Get("MIVELIA\\Common\\RALNOVAN", "Increment", 1.0));
+        }
+
+        [Fact]
+        public void J7_Entity_PicksTheTextThatIncreases()
+        {
+            Cad.Session("TEXT\n0,0\n\nA-01\nTEXT\n0,5\n\nB-10\n123COPY\n0,0\n0,5\n\nE\n0.5,5.5\n0,0\n10,0\n*Cancel*\n");
+            Assert.Equal("B-11", At(10, 5));
+            Assert.Equal("A-01", At(10, 0));
+        }
+
+        [Fact]
+        public void J7_Multiple_RenumbersTheAttributeInsideEachCopiedBlock()
+        {
+            Cad.Session("INSERT\nROOM\n0,0\nNO=R-07\nNAME=Hall\n\n123COPY\n5,5\n\nMU\n1.5,7.5\n\n0,0\n20,0\n*Cancel*\n");
+            var blocks = Cad.ModelSpace().OfType<BlockReference>().OrderBy(b => b.Position.X).ToArray();
+            Assert.Equal(2, blocks.Length);
+            Assert.Equal(new[] { "R-08", "Hall" }, Attributes(blocks[1]));
+            Assert.Empty(Cad.Texts());
+        }
+
+        [Fact]
+        public void J7_AllTags_RenumbersEveryAttribute()
+        {
+            Cad.Session("INSERT\nROOM\n0,0\nNO=R-07\nSEQ=5\n\n123COPY\n5,5\n\nT\n0,0\n20,0\n*Cancel*\n");
+            var copy = Cad.ModelSpace().OfType<BlockReference>().Single(b => b.Position.X == 20);
+            Assert.Equal(new[] { "R-08", "6" }, Attributes(copy));
+        }
+
+        static string[] Attributes(BlockReference b) =>
+            b.AttributeCollection.Cast<ObjectId>().Select(i => ((AttributeReference)i.GetObject(OpenMode.ForRead)).TextString).ToArray();
+    }
+}
