@@ -113,5 +113,37 @@ namespace RALNOVAN.Tests
 
         static string[] Attributes(BlockReference b) =>
             b.AttributeCollection.Cast<ObjectId>().Select(i => ((AttributeReference)i.GetObject(OpenMode.ForRead)).TextString).ToArray();
+    
+        [Fact]
+        public void Mistakes_AreRefusedAskedAgainOrEndTheCommand()
+        {
+            Assert.Contains("Editable object (Eg: Text, Mtext, Attribute) not found", Cad.Session("LINE\n0,0\n5,0\n\n123COPY\n2,0\n\n"));
+            Assert.Empty(Cad.ModelSpace().OfType<Line>().Skip(1));
+
+            // A second point on the base point gives no direction: nothing is copied.
+            Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n0,0\n");
+            Assert.Single(Cad.Texts());
+
+            // Size without a number is asked again; "3x1" gives three columns.
+            var log = Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n10,5\nS\nabc\n3x1\n");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log, "Enter new Size").Count);
+            Assert.Equal("A-03", At(20, 0));
+
+            // Number must lie in 1..1000.
+            log = Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nR\n0,0\n10,0\nN\n0\n1001\n2\n");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log, "Value must be between 1 and 1000").Count);
+            Assert.Equal(new[] { "A-01", "A-02", "A-03" }, Cad.Texts().Select(t => t.TextString));
+        }
+
+        [Fact]
+        public void Increase_KeepsPrefixPaddingAndSeparator()
+        {
+            Assert.Equal("A0010", "A0009".Increase(1, 3));
+            Assert.Equal("A09", "A10".Increase(-1, 3));
+            Assert.Equal("P1-00", "P1-02".Increase(-5, 3));
+            Assert.Equal("x4.0", "x1.5".Increase(2.5, 3));
+            Assert.Equal("L2,0", "L1,5".Increase(0.5, 3));
+            Assert.Equal("abc2.5", "abc".Increase(2.5, 3));
+        }
     }
 }

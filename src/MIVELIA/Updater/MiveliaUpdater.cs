@@ -129,6 +129,8 @@ namespace MIVELIA.Updater
             try
             {
                 var found = Find(true);
+                // This answer supersedes a background result still waiting for Idle.
+                Interlocked.Exchange(ref _found, null);
                 if (found.Count > 0)
                 {
                     Show(found);
