@@ -89,7 +89,7 @@ namespace RALNOVAN
                     // None (Enter) keeps the stored value; any other non-OK status cancels the
                     // command.
                     if (res1 != PromptStatus.OK && res1 != PromptStatus.None) return;
-                    ed.WriteMessage("\nIncrement=" + Regs.Get("MIVELIA\\Common\\RALNOVAN", option, 1).ToString());
+                    ed.WriteMessage("\nIncrement=" + Regs.Get("MIVELIA\\Common\\RALNOVAN", option, 1d).ToString());
                 }
                 else if (option == "Entity")
                 {

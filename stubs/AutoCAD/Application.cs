@@ -14,10 +14,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Editor Editor { get; }
         public string Name => "Drawing1.dwg";
         internal Document(Database db) { Database = db; Editor = new Editor(db); }
-        public DocumentLock LockDocument() => new DocumentLock();
     }
-
-    public class DocumentLock : IDisposable { public void Dispose() { } }
 
     public class DocumentCollection
     {
@@ -140,11 +137,8 @@ namespace Autodesk.AutoCAD.Colors
         public byte Red { get; private set; }
         public byte Green { get; private set; }
         public byte Blue { get; private set; }
-        public bool IsByLayer => ColorMethod == ColorMethod.ByLayer;
-        public bool IsByBlock => ColorMethod == ColorMethod.ByBlock;
         public static Color FromColorIndex(ColorMethod m, short index) => new Color { ColorMethod = m, ColorIndex = index };
         public static Color FromRgb(byte r, byte g, byte b) => new Color { ColorMethod = ColorMethod.ByColor, Red = r, Green = g, Blue = b, ColorIndex = -1 };
-        public System.Drawing.Color ColorValue => System.Drawing.Color.FromArgb(Red, Green, Blue);
         public override string ToString() => ColorMethod == ColorMethod.ByColor ? Red + "," + Green + "," + Blue : ColorIndex.ToString();
     }
 }

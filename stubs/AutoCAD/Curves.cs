@@ -18,9 +18,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d At(double t) => IsArc
             ? C + new Vector3d(Math.Cos(Start + Sweep * t), Math.Sin(Start + Sweep * t), 0) * R
             : A + A.GetVectorTo(B) * t;
-        public Vector3d Tangent(double t) => IsArc
-            ? new Vector3d(-Math.Sin(Start + Sweep * t), Math.Cos(Start + Sweep * t), 0) * (Sweep * R)
-            : A.GetVectorTo(B);
         /// <summary>Closest t; unbounded for a line when extend is set.</summary>
         public double Closest(Point3d p, bool extend)
         {
@@ -82,8 +79,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public virtual double Area => throw new Runtime.Exception(ErrorStatus.NotImplementedYet);
 
         public Point3d GetPointAtParameter(double param) { var (i, t) = PieceOf(param); return Pieces[i].At(t); }
-        public Vector3d GetFirstDerivative(double param) { var (i, t) = PieceOf(param); return Pieces[i].Tangent(t); }
-        public Vector3d GetFirstDerivative(Point3d p) => GetFirstDerivative(GetParameterAtPoint(p));
         public double GetDistanceAtParameter(double param)
         {
             var (i, t) = PieceOf(param);
@@ -231,7 +226,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Center { get; set; }
         public double Radius { get; set; }
         public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public double Circumference => 2 * Math.PI * Radius;
         public override bool Closed { get => true; set { } }
         public override double Area => Math.PI * Radius * Radius;
         internal override List<Piece> Pieces => new List<Piece> { Piece.Arc(Center, Radius, 0, 2 * Math.PI) };
@@ -255,7 +249,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public override bool Closed { get; set; }
         public double Length => Pieces.Sum(p => p.Length);
-        public bool HasBulges => _bulges.Any(b => b != 0);
         public void AddVertexAt(int index, Point2d p, double bulge, double startWidth, double endWidth)
         { _pts.Insert(index, p); _bulges.Insert(index, bulge); }
         public void RemoveVertexAt(int index) { _pts.RemoveAt(index); _bulges.RemoveAt(index); }

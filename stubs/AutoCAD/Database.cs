@@ -26,13 +26,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNull => Obj == null;
         public bool IsValid => Obj != null;
         public bool IsErased => Obj != null && Obj.IsErased;
-        public bool IsEffectivelyErased => IsErased;
         public Database Database => Obj?.Database;
         public Handle Handle => Obj?.Handle ?? default(Handle);
         public long OldIdPtr => Handle.Value;
-        public RXClass ObjectClass => Obj == null ? null : RXClass.GetClass(Obj.GetType());
         public DBObject GetObject(OpenMode mode) => Database.TransactionManager.GetObject(this, mode, false);
-        public DBObject Open(OpenMode mode) => GetObject(mode);
         public int CompareTo(ObjectId o) => Handle.Value.CompareTo(o.Handle.Value);
         public static bool operator ==(ObjectId a, ObjectId b) => ReferenceEquals(a.Obj, b.Obj);
         public static bool operator !=(ObjectId a, ObjectId b) => !(a == b);
@@ -70,11 +67,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => HandleValue;
         public bool IsErased => Erased;
         public bool IsWriteEnabled => OpenForWrite || Db == null;
-        public bool IsReadEnabled => true;
-        public bool IsNewObject => Db == null;
         public bool IsDisposed { get; private set; }
         public ResultBuffer XData { get; set; }
-        public ObjectId ExtensionDictionary { get; internal set; }
         public void Erase() => Erase(true);
         public virtual void Erase(bool erasing) { Erased = erasing; }
         public void UpgradeOpen()
@@ -84,7 +78,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public void DowngradeOpen() { OpenForWrite = false; }
         public void Dispose() { IsDisposed = true; }
-        public void CreateExtensionDictionary() => throw new Runtime.Exception(ErrorStatus.NotImplementedYet);
         public ResultBuffer GetXDataForApplication(string app) =>
             XData == null ? null : XData.ForApplication(app);
 
@@ -145,8 +138,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Clayer { get; set; }
         public ObjectId Textstyle { get; set; }
         public double Textsize { get; set; } = 2.5;
-        public string Filename { get; internal set; } = "";
-        public Point3d Insbase { get; set; }
         public Point3d Extmin { get; private set; }
         public Point3d Extmax { get; private set; }
 
@@ -229,9 +220,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         readonly Stack<Transaction> _open = new Stack<Transaction>();
         internal TransactionManager(Database db) { _db = db; }
         public Transaction TopTransaction => _open.Count > 0 ? _open.Peek() : null;
-        public int NumberOfActiveTransactions => _open.Count;
         public Transaction StartTransaction() { var t = new Transaction(_db, this); _open.Push(t); return t; }
-        public Transaction StartOpenCloseTransaction() => StartTransaction();
         internal void End(Transaction t) { if (_open.Count > 0 && _open.Peek() == t) _open.Pop(); }
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased = false)
         {
@@ -243,8 +232,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return o;
         }
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
-        public void QueueForGraphicsFlush() { }
-        public void FlushGraphics() { }
     }
 
     /// <summary>

@@ -60,11 +60,6 @@ namespace Autodesk.AutoCAD.EditorInput
         internal virtual bool AcceptsNone => true;
         internal string FullMessage => Message + (AppendKeywordsToMessage && Keywords.Count > 0 ? " " + Keywords.GetDisplayString(false) : "")
             + (Keywords.Default != "" ? " <" + Keywords.Default + ">" : "");
-        public void SetMessageAndKeywords(string messageAndKeywords, string globalKeywords)
-        {
-            Message = messageAndKeywords;
-            foreach (var k in globalKeywords.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) Keywords.Add(k);
-        }
     }
 
     public abstract class PromptEditorOptions : PromptOptions
@@ -77,13 +72,9 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptPointOptions : PromptEditorOptions
     {
         public PromptPointOptions(string message) : base(message) { }
-        public PromptPointOptions(string message, string globalKeywords) : base(message) { SetMessageAndKeywords(message, globalKeywords); }
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
-        public bool UseDashedLine { get; set; }
-        public bool LimitsChecked { get; set; }
     }
-    public class PromptCornerOptions : PromptPointOptions { public PromptCornerOptions(string m, Point3d b) : base(m) { BasePoint = b; } }
 
     public abstract class PromptNumericalOptions : PromptEditorOptions
     {
@@ -109,15 +100,12 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptDistanceOptions(string message) : base(message) { }
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
-        public bool UseDashedLine { get; set; }
-        public bool Only2d { get; set; }
     }
     public class PromptAngleOptions : PromptDoubleOptions
     {
         public PromptAngleOptions(string message) : base(message) { }
         public Point3d BasePoint { get; set; }
         public bool UseBasePoint { get; set; }
-        public bool UseDashedLine { get; set; }
     }
     public class PromptStringOptions : PromptEditorOptions
     {
@@ -129,7 +117,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptKeywordOptions : PromptEditorOptions
     {
         public PromptKeywordOptions(string message) : base(message) { }
-        public PromptKeywordOptions(string message, string globalKeywords) : base(message) { SetMessageAndKeywords(message, globalKeywords); }
     }
     public class PromptEntityOptions : PromptEditorOptions
     {
@@ -148,11 +135,8 @@ namespace Autodesk.AutoCAD.EditorInput
     public class PromptSelectionOptions : PromptOptions
     {
         public PromptSelectionOptions() : base("\nSelect objects") { }
-        public string MessageForAdding { get => Message; set => Message = value; }
-        public string MessageForRemoval { get; set; }
         public bool RejectObjectsOnLockedLayers { get; set; }
         public bool SingleOnly { get; set; }
-        public bool AllowDuplicates { get; set; }
     }
     public class PromptOpenFileOptions : PromptOptions
     {
@@ -160,7 +144,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public string Filter { get; set; }
         public string InitialDirectory { get; set; }
         public string InitialFileName { get; set; }
-        public string DialogCaption { get; set; }
         public bool TransferRemoteFiles { get; set; }
     }
 
@@ -214,7 +197,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         internal TypedValue[] Values;
         public SelectionFilter(TypedValue[] values) { Values = values; }
-        public TypedValue[] GetFilter() => Values;
     }
 
     public class ViewTableRecord : SymbolTableRecord
@@ -295,7 +277,6 @@ namespace Autodesk.AutoCAD.EditorInput
                 WriteMessage("\nInvalid point.");
             }
         }
-        public PromptPointResult GetCorner(PromptCornerOptions o) => GetPoint(o);
 
         public PromptIntegerResult GetInteger(string message) => GetInteger(new PromptIntegerOptions(message));
         public PromptIntegerResult GetInteger(PromptIntegerOptions o)
@@ -366,7 +347,6 @@ namespace Autodesk.AutoCAD.EditorInput
         internal SelectionSet ImpliedSelection => _implied;
 
         public void Regen() { }
-        public void UpdateScreen() { }
         public ViewTableRecord GetCurrentView() => _view;
         public void SetCurrentView(ViewTableRecord v) => _view = v;
         public DBObjectCollection TraceBoundary(Point3d seed, bool detectIslands) => throw new Runtime.Exception(ErrorStatus.NotImplementedYet);

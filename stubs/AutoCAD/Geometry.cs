@@ -28,10 +28,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1).ToPoint();
         public Point3d RotateBy(double angle, Vector3d axis, Point3d center) => TransformBy(Matrix3d.Rotation(angle, axis, center));
         public Point3d Add(Vector3d v) => this + v;
-        public Point3d Subtract(Vector3d v) => this - v;
         public Point2d Convert2d(Plane plane) => new Point2d(X, Y);
-        public bool IsEqualTo(Point3d p) => DistanceTo(p) <= Tolerance.Global.EqualPoint;
-        public bool IsEqualTo(Point3d p, Tolerance t) => DistanceTo(p) <= t.EqualPoint;
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => b.GetVectorTo(a);
@@ -81,17 +78,13 @@ namespace Autodesk.AutoCAD.Geometry
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public Vector3d GetNormal() { var l = Length; return l == 0 ? this : this / l; }
-        public Vector3d Negate() => -this;
         public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
         public Vector3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 0).ToVector();
         public Vector3d RotateBy(double angle, Vector3d axis) => TransformBy(Matrix3d.Rotation(angle, axis, Point3d.Origin));
-        public Vector3d MultiplyBy(double d) => this * d;
         public Vector3d DivideBy(double d) => this / d;
         public Vector3d Add(Vector3d v) => this + v;
-        public Vector3d Subtract(Vector3d v) => this - v;
         public Point3d ToPoint() => new Point3d(X, Y, Z);
-        public bool IsZeroLength() => Length <= Tolerance.Global.EqualVector;
         public double GetAngleTo(Vector3d v)
         {
             var l = Length * v.Length;
@@ -169,8 +162,6 @@ namespace Autodesk.AutoCAD.Geometry
                         r[i * 4 + j] += a[i, k] * b[k, j];
             return new Matrix3d(r);
         }
-        public Matrix3d PreMultiplyBy(Matrix3d left) => left * this;
-        public Matrix3d PostMultiplyBy(Matrix3d right) => this * right;
 
         public static Matrix3d Displacement(Vector3d v) =>
             new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
@@ -193,14 +184,6 @@ namespace Autodesk.AutoCAD.Geometry
             return Displacement(c.GetAsVector()) * r * Displacement(-c.GetAsVector());
         }
 
-        public static Matrix3d Mirroring(Point3d p1, Point3d p2)
-        {
-            var d = p1.GetVectorTo(p2).GetNormal();
-            double a = d.X, b = d.Y;
-            var r = new Matrix3d(new double[] { 2 * a * a - 1, 2 * a * b, 0, 0, 2 * a * b, 2 * b * b - 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
-            return Displacement(p1.GetAsVector()) * r * Displacement(-p1.GetAsVector());
-        }
-
         public static Matrix3d AlignCoordinateSystem(Point3d o1, Vector3d x1, Vector3d y1, Vector3d z1,
             Point3d o2, Vector3d x2, Vector3d y2, Vector3d z2) =>
             AlignToWorld(o2, x2, y2, z2) * AlignToWorld(o1, x1, y1, z1).Inverse();
@@ -217,13 +200,7 @@ namespace Autodesk.AutoCAD.Geometry
         }
         public static Matrix3d PlaneToWorld(Plane plane) =>
             Displacement(plane.PointOnPlane.GetAsVector()) * PlaneToWorld(plane.Normal);
-        public static Matrix3d WorldToPlane(Vector3d normal) => PlaneToWorld(normal).Inverse();
-        public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
 
-        public Vector3d Translation => new Vector3d(this[0, 3], this[1, 3], this[2, 3]);
-        public Vector3d Xaxis => new Vector3d(this[0, 0], this[1, 0], this[2, 0]);
-        public Vector3d Yaxis => new Vector3d(this[0, 1], this[1, 1], this[2, 1]);
-        public Vector3d Zaxis => new Vector3d(this[0, 2], this[1, 2], this[2, 2]);
 
         public Matrix3d Inverse()
         {
@@ -251,7 +228,6 @@ namespace Autodesk.AutoCAD.Geometry
             }
             return new Matrix3d(inv);
         }
-        public bool IsEqualTo(Matrix3d o) { for (int i = 0; i < 16; i++) if (Math.Abs(M[i] - o.M[i]) > 1e-10) return false; return true; }
     }
 
     internal static class TupleExt

@@ -216,16 +216,13 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     {
         public WorldGeometry Geometry { get; } = new WorldGeometry();
         public SubEntityTraits SubEntityTraits { get; } = new SubEntityTraits();
-        public bool RegenAbort => false;
     }
     public class WorldGeometry
     {
         public int Drawn { get; private set; }
         public bool Draw(Drawable d) { Drawn++; return true; }
         public bool Draw(DatabaseServices.Entity e) { Drawn++; return true; }
-        public bool WorldLine(Point3d a, Point3d b) { Drawn++; return true; }
         public bool Polyline(Point3dCollection pts, Vector3d normal, IntPtr subEntityMarker) { Drawn++; return true; }
-        public bool Polygon(Point3dCollection pts) { Drawn++; return true; }
         public bool Circle(Point3d c, double r, Vector3d n) { Drawn++; return true; }
         public bool Text(Point3d p, Vector3d n, Vector3d dir, double h, double w, double oblique, string s) { Drawn++; return true; }
         public void PushModelTransform(Matrix3d m) { }

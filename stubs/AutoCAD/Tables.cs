@@ -11,8 +11,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public abstract class SymbolTableRecord : DBObject
     {
         public string Name { get; set; } = "";
-        public bool IsDependent => Name.Contains("|");
-        public bool IsResolved => true;
     }
 
     public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
@@ -46,11 +44,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class LayerTableRecord : SymbolTableRecord
     {
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByAci, 7);
-        public bool IsOff { get; set; }
-        public bool IsFrozen { get; set; }
         public bool IsLocked { get; set; }
         public bool IsPlottable { get; set; } = true;
-        public ObjectId LinetypeObjectId { get; set; }
     }
 
     /// <summary>A block definition or a layout space; it owns the entities appended to it.</summary>
@@ -63,9 +58,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsLayout => Name.StartsWith("*Model_Space") || Name.StartsWith("*Paper_Space");
         public bool IsAnonymous => Name.StartsWith("*") && !IsLayout;
         public bool IsDynamicBlock => false;
-        public bool IsFromExternalReference => false;
-        public bool HasAttributeDefinitions => this.Any(i => i.Obj is AttributeDefinition);
-        public string Comments { get; set; } = "";
         public ObjectId AppendEntity(Entity e)
         {
             if (Db == null) throw new Runtime.Exception(ErrorStatus.NotInDatabase);

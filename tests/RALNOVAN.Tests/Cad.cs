@@ -16,8 +16,6 @@ namespace RALNOVAN.Tests
     static class Cad
     {
         static bool _loaded;
-        public static readonly Type Lics = typeof(MyPlugin).Assembly.GetType("RALNOVAN.Lics");
-
         public static void EnsureLoaded()
         {
             if (_loaded) return;
@@ -48,7 +46,7 @@ namespace RALNOVAN.Tests
 
         /// <summary>Only a test's own call marks the App Store entitlement paid.</summary>
         public static void SetStorePaid(bool paid) =>
-            Lics.GetField("mCheckStore", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, paid);
+            typeof(Lics).GetField("mCheckStore", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, paid);
 
         public static Entity[] ModelSpace()
         {

@@ -80,9 +80,10 @@ namespace RALNOVAN.Tests
         [Fact]
         public void J7_Increment_IsKeptForTheNextRun()
         {
-            Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nI\n5\n0,0\n10,0\n*Cancel*\n");
-            Assert.Equal("A-06", At(10, 0));
-            Assert.Equal(5.0, Regs.Get("MIVELIA\\Common\\RALNOVAN", "Increment", 1.0));
+            var log = Cad.Session("TEXT\n0,0\n\n1.5\n123COPY\n0,0\n\nI\n0.5\n0,0\n10,0\n*Cancel*\n");
+            Assert.Contains("Increment=0.5", log);
+            Assert.Equal("2.0", At(10, 0));
+            Assert.Equal(0.5, Regs.Get("MIVELIA\\Common\\RALNOVAN", "Increment", 1.0));
         }
 
         [Fact]

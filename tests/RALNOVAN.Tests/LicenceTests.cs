@@ -11,8 +11,6 @@ namespace RALNOVAN.Tests
     {
         const string Warning = "Chưa có bản quyền hợp lệ";
 
-        static void Reset() => Cad.Lics.GetMethod("Reset", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-
         /// <summary>Runs the input; each message box shown is read (caption, then text) and closed.</summary>
         static (string log, string box) WithBox(string input)
         {
@@ -37,7 +35,7 @@ namespace RALNOVAN.Tests
         public void J2_Check_ShowsNoLicenceAndWarnsOnce()
         {
             Cad.EnsureLoaded();
-            Reset();
+            Lics.Reset();
             var (log, box) = WithBox("123COPYCHECK\n123COPYCHECK\n");
             Assert.Single(Regex.Matches(log, Warning));
             Assert.StartsWith("Copy tăng số - MIVELIA\n", box);
@@ -50,12 +48,27 @@ namespace RALNOVAN.Tests
         public void Copy_StopsAtTheLicenceCheckWithTheWarningAgainAfterReset()
         {
             Cad.EnsureLoaded();
-            Reset();
+            Lics.Reset();
             var log = Cad.Session("123COPY\n123COPY\n");
             Assert.Single(Regex.Matches(log, Warning));
             Assert.DoesNotContain("Select objects", log);
-            Reset();
+            Lics.Reset();
             Assert.Contains(Warning, Cad.Session("123COPY\n"));
+        }
+    
+        [Fact]
+        public void CheckAll_DropsAnExpiredResultWhenTheClientRefuses()
+        {
+            Cad.EnsureLoaded();
+            var lastValid = typeof(Lics).GetField("_lastValidUtc", BindingFlags.NonPublic | BindingFlags.Static);
+            Lics.LastResult = new MIVELIA.License.Client.ManagedWrapper.VerificationResult { IsValid = true };
+            lastValid.SetValue(null, System.DateTime.UtcNow.AddMinutes(-6));
+            Cad.Run(() => Assert.False(Lics.CheckAll()), "");
+            // Back inside the five minutes, the dropped result is not used again.
+            Assert.Null(Lics.LastResult);
+            lastValid.SetValue(null, System.DateTime.UtcNow);
+            Cad.Run(() => Assert.False(Lics.CheckAll()), "");
+            Lics.Reset();
         }
     }
 }
