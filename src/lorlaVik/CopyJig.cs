@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.GraphicsInterface;
 
 namespace lorlaVik
 {
@@ -9,44 +8,16 @@ namespace lorlaVik
     /// Drags copies of the entities from the base point. Transform is the move from the base
     /// point to the last point picked.
     /// </summary>
-    public class CopyJig : DrawJig
+    public class CopyJig : JigGetPoint
     {
-        public Point3d dragPoint;
-        public Matrix3d Transform = Matrix3d.Identity;
-        private Entity[] ents;
-        private Point3d basePoint;
-        private JigPromptPointOptions moptions;
         public CopyJig(Entity[] ents, Point3d basePoint, JigPromptPointOptions options)
+            : base(new DBObjectCollection(), basePoint, options)
         {
-            this.ents = ents;
-            this.basePoint = basePoint;
-            dragPoint = basePoint;
-            moptions = options;
+            foreach (Entity e in ents) jigdbs.Add(e);
         }
-        protected override bool WorldDraw(WorldDraw draw)
+        public Matrix3d Transform
         {
-            WorldGeometry geometry = draw.Geometry;
-            if (geometry != null)
-            {
-                geometry.PushModelTransform(Transform);
-                foreach (Entity e in ents)
-                {
-                    if (e != null) geometry.Draw(e);
-                }
-                geometry.PopModelTransform();
-            }
-            return true;
-        }
-        protected override SamplerStatus Sampler(JigPrompts prompts)
-        {
-            var jppr = prompts.AcquirePoint(moptions);
-            if (jppr.Status != PromptStatus.OK)
-                return SamplerStatus.Cancel;
-            if (jppr.Value == dragPoint)
-                return SamplerStatus.NoChange;
-            dragPoint = jppr.Value;
-            Transform = Matrix3d.Displacement(basePoint.GetVectorTo(dragPoint));
-            return SamplerStatus.OK;
+            get { return Matrix3d.Displacement(basePoint.GetVectorTo(dragPoint)); }
         }
     }
 }

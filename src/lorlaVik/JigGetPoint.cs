@@ -11,8 +11,8 @@ namespace lorlaVik
     public class JigGetPoint : DrawJig
     {
         public Point3d dragPoint;
-        private DBObjectCollection jigdbs;
-        private Point3d basePoint;
+        protected DBObjectCollection jigdbs;
+        protected Point3d basePoint;
         private JigPromptPointOptions moptions;
         public JigGetPoint(DBObjectCollection jigdbs, Point3d basePoint, JigPromptPointOptions options)
         {
