@@ -303,10 +303,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Spline : Curve
     {
         public Spline() { }
-        public Spline(Point3dCollection fitPoints, Vector3d startTangent, Vector3d endTangent, int order, double fitTolerance) { }
+        readonly List<Point3d> _fit = new List<Point3d>();
+        public Spline(Point3dCollection fitPoints, Vector3d startTangent, Vector3d endTangent, int order, double fitTolerance) { _fit.AddRange(fitPoints); }
         public Spline(int degree, bool rational, bool closed, bool periodic, Point3dCollection controlPoints, DoubleCollection knots, DoubleCollection weights, double controlPointTolerance, double knotTolerance) { }
-        public int NumFitPoints => 0;
-        public Point3d GetFitPointAt(int i) => throw new Runtime.Exception(ErrorStatus.InvalidIndex);
+        public int NumFitPoints => _fit.Count;
+        public Point3d GetFitPointAt(int i) => i >= 0 && i < _fit.Count ? _fit[i] : throw new Runtime.Exception(ErrorStatus.InvalidIndex);
         internal override List<Piece> Pieces => throw new Runtime.Exception(ErrorStatus.NotImplementedYet);
     }
 

@@ -132,14 +132,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Dimstyle { get; set; }
         public ObjectId Tablestyle { get; set; }
         public bool TileMode { get; set; } = true;
-        public Point3d Pextmin => Extmin;
-        public Point3d Pextmax => Extmax;
+        public Point3d Pextmin => SpaceExtents(BlockTableRecord.PaperSpace).MinPoint;
+        public Point3d Pextmax => SpaceExtents(BlockTableRecord.PaperSpace).MaxPoint;
         public ObjectId CurrentSpaceId { get; set; }
         public ObjectId Clayer { get; set; }
         public ObjectId Textstyle { get; set; }
         public double Textsize { get; set; } = 2.5;
-        public Point3d Extmin { get; private set; }
-        public Point3d Extmax { get; private set; }
+        public Point3d Extmin => SpaceExtents(BlockTableRecord.ModelSpace).MinPoint;
+        public Point3d Extmax => SpaceExtents(BlockTableRecord.ModelSpace).MaxPoint;
+
+        /// <summary>The extents of a layout's entities; an empty layout gives the origin.</summary>
+        Extents3d SpaceExtents(string layout)
+        {
+            var boxes = ((BlockTable)BlockTableId.Obj)[layout].Obj is BlockTableRecord space
+                ? space.Select(i => ((Entity)i.Obj).Bounds).Where(b => b.HasValue).Select(b => b.Value).ToList()
+                : new List<Extents3d>();
+            if (boxes.Count == 0) return new Extents3d(Point3d.Origin, Point3d.Origin);
+            var e = boxes[0];
+            foreach (var b in boxes) e.AddExtents(b);
+            return e;
+        }
 
         public Database(bool buildDefaultDrawing, bool noDocument)
         {
