@@ -21,8 +21,9 @@ namespace RALNOVAN
         public static ObjectIdCollection CloneToNextPosition(this ObjectIdCollection source,
                          List<Entity> entities, Point3d bspt, List<Point3d> pts, Entity IncreaseEnt, string oldText)
         {
-            // source must hold at least one id, and its database receives every clone.
-            Database db = source[0].Database;
+            // The database of source, or of the increasing entity when source is empty, receives
+            // every clone.
+            Database db = source.Count > 0 ? source[0].Database : IncreaseEnt.Database;
             
             ObjectIdCollection ids = new ObjectIdCollection();
             int PointCount = pts.Count;
@@ -78,7 +79,7 @@ namespace RALNOVAN
                 {
                     IdMapping map = new IdMapping();
                     // Each point gets a fresh mapping, so map[id] refers to this pass's clone.
-                    db.DeepCloneObjects(source, db.CurrentSpaceId, map, false);
+                    if (source.Count > 0) db.DeepCloneObjects(source, db.CurrentSpaceId, map, false);
                     Entity ent1 = IncreaseEnts[0, i];
                     // A standalone label is appended as a new entity. An attribute is not
                     // appended, because its clone arrives with the block.

@@ -75,6 +75,11 @@ namespace RALNOVAN.Tests
             Assert.Equal("A-02", At(10, 0));
             Assert.Equal("A-03", At(30, 0));
             Assert.Equal(3, Cad.ModelSpace().OfType<Line>().Count(l => l.Length < 5));
+
+            // Only the text selected, one polyline picked: a copy at each vertex.
+            Cad.Session("TEXT\n0,0\n2\nN-1\nPLINE\n50,0\n60,0\n60,10\n\n123COPY\n0,0\n\nC\n0,0\n55,0\n\n");
+            Assert.Equal("N-2", At(50, 0));
+            Assert.Equal("N-4", At(60, 10));
         }
 
         [Fact]
