@@ -115,7 +115,7 @@ namespace RALNOVAN
                     else if (ent.GetType() == typeof(BlockReference))
                     {
                         BlockReference br = ent as BlockReference;
-                        string tag = Regs.Get(Defs.Tags, br.Name, "");
+                        string tag = Regs.Get(Defs.Tags, br.RealName(), "");
                         AttributeCollection attColl = br.AttributeCollection;
                         foreach (ObjectId attRef in attColl)
                         {
@@ -135,7 +135,7 @@ namespace RALNOVAN
                                 AttributeReference attr = trans.GetObject(attRef, OpenMode.ForRead) as AttributeReference;
                                     if (!attr.IsConstant)
                                     {
-                                        Regs.Set(Defs.Tags, br.Name, attr.Tag);
+                                        Regs.Set(Defs.Tags, br.RealName(), attr.Tag);
                                         found = true; resId = attRef; break;
                                     }
                                 }

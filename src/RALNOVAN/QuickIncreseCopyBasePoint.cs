@@ -66,6 +66,7 @@ namespace RALNOVAN
                         IncreaseEnt.Textstring(oldText.Increase((int)(30d*l/255d) * lorlaVik.Regs.Get("MIVELIA\\Common\\RALNOVAN", "Increment", 1d), 3));
                         oldRed = l;
                     }
+                    geo.PushModelTransform(Matrix3d.Identity);
                     geo.Draw(this.IncreaseEnt);
                      
                     geo.PopModelTransform();

@@ -122,7 +122,7 @@ namespace RALNOVAN
                 }
                 jppo.Cursor = CursorType.RubberBand;
                 jppo.UserInputControls = UserInputControls.Accept3dCoordinates;
-                jppo.UserInputControls = UserInputControls.NoZeroResponseAccepted;
+                jppo.UserInputControls |= UserInputControls.NoZeroResponseAccepted;
 
                 // Angle from bspt to sept. It tilts the grid in the Rotation layout.
                 var chanAng = Point3dExtensions.GetAngleTo(bspt, sept);
@@ -326,7 +326,8 @@ namespace RALNOVAN
 
 
                         // Only on success. Later calls then step from the last grid instead of the
-                        // originals.
+                        // originals, which lose their highlight here.
+                        source.UnHightlight();
                         source = NewIds;
                         tras.Commit();
                     }
@@ -391,7 +392,7 @@ namespace RALNOVAN
             }
             jppo.Cursor = CursorType.RubberBand;
             jppo.UserInputControls = UserInputControls.Accept3dCoordinates;
-            jppo.UserInputControls = UserInputControls.NoZeroResponseAccepted;
+            jppo.UserInputControls |= UserInputControls.NoZeroResponseAccepted;
 
             source.Hightlight();
 
@@ -615,7 +616,7 @@ namespace RALNOVAN
                 }
 
                 jppo.UserInputControls = UserInputControls.Accept3dCoordinates;
-                jppo.UserInputControls = UserInputControls.NoZeroResponseAccepted;
+                jppo.UserInputControls |= UserInputControls.NoZeroResponseAccepted;
 
                 Entity ent = trans.GetObject(inc_id, OpenMode.ForWrite) as Entity;
 

@@ -126,7 +126,8 @@ namespace RALNOVAN
                 this.NumberRow = rownumber;
                 this.NumberCol =colnumber;
 
-                // The original label is drawn at the base with no offset.
+                // The original label is drawn at the base with no offset and its own text.
+                IncreaseEnt.Textstring(oldText);
                 geo.PushModelTransform(ArrayMatrix(0, 0));
                 geo.Draw(this.IncreaseEnt);
                 geo.PopModelTransform();
