@@ -90,7 +90,7 @@ namespace lorlaVik
             // same way.
             try
             {
-                float.TryParse(obj.ToString(), out d);
+                if (!float.TryParse(obj.ToString(), out d)) d = def;
             }
             catch
             {
@@ -103,7 +103,7 @@ namespace lorlaVik
             double d = def;
             try
             {
-                double.TryParse(obj.ToString(), out d);
+                if (!double.TryParse(obj.ToString(), out d)) d = def;
             }
             catch
             {
@@ -114,7 +114,7 @@ namespace lorlaVik
         public static int CInt(string str, int def = 0)
         {
             int out1 = def;
-            int.TryParse(str, out out1);
+            if (!int.TryParse(str, out out1)) out1 = def;
             return out1;
         }
 
@@ -313,11 +313,11 @@ namespace lorlaVik
             string prefix = numberpart.Substring(integer.Length + decilength + (multiplier == -1 ? 1 : 0));
             // For "L12.5" plus 0.5, integrated is 0.5 and q is 13. The format is "0.0", so the
             // result is "L13.0".
-            double integrated = double.Parse((decimals != 0 ? "0." : "") + integer);
+            double integrated = double.Parse((decilength > 0 ? "0." : "") + integer);
             // add 
             double q = multiplier * decimals + multiplier * integrated + increment;
             string formatting = "0";
-            if (decimals > 0)
+            if (decilength > 0)
             {
                 if ( integer.Length > 0 || dec > 0)
                 {
@@ -331,13 +331,13 @@ namespace lorlaVik
                 }
             }
 
-            integer = q.ToString(formatting);
+            integer = Math.Abs(q).ToString(formatting);
             if (left2right)
                 integer = integer.Replace('.', ',');
 
             StringBuilder sb = new StringBuilder();
             sb.Append(new string(integer.Reverse().ToArray()));
-            if (multiplier < 0)
+            if (q < 0)
                 sb.Append("-");
             sb.Append(prefix);
             // The text was built reversed, so reversing it again restores the original order.
@@ -359,7 +359,7 @@ namespace lorlaVik
             string number = new string(textinverted.Skip(prefix.Length).TakeWhile(n => char.IsNumber(n)).Reverse().ToArray());
 
             // Holds the leading zeros of the number, used to keep its width.
-            string zeropostnumber = new string(number.TakeWhile(n => n.Equals('0')).ToArray());
+            string zeropostnumber = new string(number.Take(number.Length - 1).TakeWhile(n => n.Equals('0')).ToArray());
 
             string posfix = textinverted.Substring(prefix.Length + number.Length);
 
@@ -442,7 +442,7 @@ namespace lorlaVik
             string prefix = new string(textinverted.TakeWhile(n => !char.IsNumber(n)).ToArray());
             string number = new string(textinverted.Skip(prefix.Length).TakeWhile(n => char.IsNumber(n)).Reverse().ToArray());
 
-            string zeropostnumber = new string(number.TakeWhile(n => n.Equals('0')).ToArray());
+            string zeropostnumber = new string(number.Take(number.Length - 1).TakeWhile(n => n.Equals('0')).ToArray());
 
             string posfix = textinverted.Substring(prefix.Length + number.Length);
 

@@ -84,7 +84,7 @@ namespace lorlaVik
                 // Value names are upper-cased as in Write. A missing value returns null. A value
                 // that is not a string, such as a DWORD written from an int, fails the cast and
                 // takes the error path.
-                return (string)rk.GetValue(KeyName.ToUpper());
+                using (rk) return (string)rk.GetValue(KeyName.ToUpper());
             }
 
             catch (Exception e)
@@ -104,7 +104,7 @@ namespace lorlaVik
             {
                 // Returns the raw registry object, so this is the reader for values Write stored
                 // from non-string types.
-                return rk.GetValue(KeyName.ToUpper());
+                using (rk) return rk.GetValue(KeyName.ToUpper());
             }
 
             catch (Exception e)
@@ -123,8 +123,8 @@ namespace lorlaVik
             try
             {
                 // save value
-                baseRegistryKey.CreateSubKey(subKey).
-                            SetValue(KeyName.ToUpper(), Value);
+                using (RegistryKey rk = baseRegistryKey.CreateSubKey(subKey))
+                    rk.SetValue(KeyName.ToUpper(), Value);
 
                 return true;
             }
@@ -149,7 +149,7 @@ namespace lorlaVik
                 if (rk == null) return true;
                 // A value that does not exist throws ArgumentException, which is reported and
                 // returns false.
-                rk.DeleteValue(KeyName);
+                using (rk) rk.DeleteValue(KeyName);
                 return true;
             }
             catch (Exception e)
@@ -173,6 +173,7 @@ namespace lorlaVik
 
                 // see if it exists
                 RegistryKey sk1 = rk.OpenSubKey(subKey);
+                sk1?.Close();
 
                 // if found, delete it
                 if (sk1 != null)
@@ -198,7 +199,7 @@ namespace lorlaVik
 
                 // A missing subkey gives 0, the same as one with no subkeys. ValueCount does the
                 // same.
-                if (rk != null) return rk.SubKeyCount;
+                if (rk != null) using (rk) return rk.SubKeyCount;
                 else return 0;
             }
 
@@ -225,7 +226,7 @@ namespace lorlaVik
                 // children.
                 if (rk != null)
                 {
-                    SubKeys = rk.GetSubKeyNames();
+                    using (rk) SubKeys = rk.GetSubKeyNames();
                     return SubKeys;
                 }
                 else
@@ -252,7 +253,7 @@ namespace lorlaVik
 
                 if (rk != null)
                 {
-                    SubKeys = rk.GetValueNames();
+                    using (rk) SubKeys = rk.GetValueNames();
                     return SubKeys;
                 }
                 else
@@ -277,7 +278,7 @@ namespace lorlaVik
             {
                 RegistryKey rk = baseRegistryKey.OpenSubKey(subKey);
 
-                if (rk != null) return rk.ValueCount;
+                if (rk != null) using (rk) return rk.ValueCount;
                 return 0;
             }
 

@@ -301,10 +301,9 @@ namespace lorlaVik
         }
         public static int Nth(DBObject db, int nth, string appname, int defaultvalue = 0)
         {
-            // Goes through the string overload, so the default travels as text. A stored "12"
-            // gives 12, a missing entry gives defaultvalue, and non-numeric text throws
-            // FormatException.
-            return Int32.Parse(Nth(db, nth, appname, defaultvalue.ToString()));
+            // Reads the raw value, so an entry stored as an integer or as the text "12" gives 12, a
+            // missing entry gives defaultvalue, and non-numeric text throws FormatException.
+            return Convert.ToInt32(Nth(db, nth, appname) ?? defaultvalue);
         }
         /// <summary>
         /// The entry is read as a hexadecimal handle in db's database, e.g. "1A3" becomes handle
@@ -408,8 +407,8 @@ namespace lorlaVik
 
         }
         /// <summary>
-        /// Collects every entry from nth onward whose type code is DxfCode.XCoordinate. All other
-        /// entries are skipped.
+        /// Collects every entry from nth onward whose type code is DxfCode.ExtendedDataXCoordinate.
+        /// All other entries are skipped.
         /// </summary>
         public static Point3dCollection GetPointCollection(DBObject db, int nth, string appname)
         {
@@ -428,7 +427,7 @@ namespace lorlaVik
                 TypedValue[] tvs = rb.AsArray();
                 for (int i = nth; i < tvs.Length; i++)
                 {
-                    if (tvs[i].TypeCode == (int)DxfCode.XCoordinate)
+                    if (tvs[i].TypeCode == (int)DxfCode.ExtendedDataXCoordinate)
                     {
                         res.Add((Point3d)tvs[i].Value);
                     }

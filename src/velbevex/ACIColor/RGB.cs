@@ -27,13 +27,13 @@ namespace velbevex.ACIColor
             this.Green = 0;
             this.Blue = 0;
 
-            if (r >= 0 && r <= 256)
+            if (r >= 0 && r <= 255)
                 this.Red = r;
 
-            if (g >= 0 && g <= 256)
+            if (g >= 0 && g <= 255)
                 this.Green = g;
 
-            if (b >= 0 && b <= 256)
+            if (b >= 0 && b <= 255)
                 this.Blue = b;
 
             this.IsACI = false;
