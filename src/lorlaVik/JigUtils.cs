@@ -27,7 +27,7 @@ namespace lorlaVik
             // The title and header each become a row of their own only when non-empty. Row 0 is
             // therefore the title if there is one, else the header, else the first data row.
             string[] content = ((title != "" ? title + "\n" : "") + (header != "" ? header + "\n" : "") + contents).Split('\n');
-            string[] headers = header != "" ? header.Split('\t') : content[0].Split('\t');
+            string[] headers = header != "" ? header.Split('\t') : content[title != "" ? 1 : 0].Split('\t');
 
             int numRow = content.Length;
             // The extra column holds the row numbers. Rows with more fields than this are cut off,
@@ -48,13 +48,15 @@ namespace lorlaVik
             acGe.DoubleCollection colsize = new acGe.DoubleCollection();
             for (int i = 0; i < numCol; i++) { colsize.Add(0.0); }
 
+            int first = title != "" ? 1 : 0;
             for (int i = 0; i < numRow; i++)
             {
-                if (stt)
+                if (stt && i >= first)
                 {
-                    // Row 0 gets the label STT and later rows get their index with at least two
-                    // digits, so 1 gives "01", 12 gives "12" and 100 gives "100".
-                    content[i] = (i == 0 ? "STT\t" : i.ToString("00") + "\t") + content[i];
+                    // The title row is not numbered. The row after it gets the label STT and later
+                    // rows get their index from there with at least two digits, so 1 gives "01",
+                    // 12 gives "12" and 100 gives "100".
+                    content[i] = (i == first ? "STT\t" : (i - first).ToString("00") + "\t") + content[i];
                 }
                 string[] words = content[i].Split('\t');
                 for (int j = 0; j < numCol; j++)
@@ -251,7 +253,7 @@ namespace lorlaVik
                         // when numbering is on or its row-0 label is STT or ORDER. Other cells
                         // that parse as a number under the current culture are right-aligned, and
                         // the rest are left-aligned.
-                        if ((i == 0 && header != "") || (j == 0 && (stt || (dbTexts[0, j].TextString.ToUpper() == "STT" || dbTexts[0, j].TextString.ToUpper() == "ORDER"))))
+                        if ((i == 0 && header != "") || (j == 0 && (stt || (dbTexts[0, j] != null && (dbTexts[0, j].TextString.ToUpper() == "STT" || dbTexts[0, j].TextString.ToUpper() == "ORDER")))))
                         {
                             t.HorizontalMode = acDb.TextHorizontalMode.TextCenter;
                             center = new acGe.Point3d(pt.X + colWidth_[j] + 0.5 * colWidth[j], pt.Y - rowWidth_[i] - 0.5 * rowWidth[i], 0);
@@ -383,10 +385,11 @@ namespace lorlaVik
                         // keep their place.
                         if (string.Compare(dbTexts[i, sort].TextString, dbTexts[i_, sort].TextString) >= 0)
                         {
-                            // Column 0 is not swapped, so the numbers still run 01, 02, … down the
-                            // page after sorting. Column widths need no update because rows only
-                            // trade places within the same columns.
-                            for (int j = 1; j < numCol; j++)
+                            // With numbering on, column 0 is not swapped, so the numbers still run
+                            // 01, 02, … down the page after sorting; with numbering off it holds
+                            // data and moves with its row. Column widths need no update because
+                            // rows only trade places within the same columns.
+                            for (int j = stt ? 1 : 0; j < numCol; j++)
                             {
                                 acDb.DBText t = dbTexts[i, j];
                                 dbTexts[i, j] = dbTexts[i_, j];
@@ -420,7 +423,7 @@ namespace lorlaVik
                         acGe.Point3d center = pt;
                         t.VerticalMode = acDb.TextVerticalMode.TextVerticalMid;
                         double temp = 0.0;
-                        if ((i == 0 && header != "") || (j == 0 && (stt || (dbTexts[0, j].TextString.ToUpper() == "STT" || dbTexts[0, j].TextString.ToUpper() == "ORDER"))))
+                        if ((i == 0 && header != "") || (j == 0 && (stt || (dbTexts[0, j] != null && (dbTexts[0, j].TextString.ToUpper() == "STT" || dbTexts[0, j].TextString.ToUpper() == "ORDER")))))
                         {
                             t.HorizontalMode = acDb.TextHorizontalMode.TextCenter;
                             center = new acGe.Point3d(pt.X + colWidth_[j] + 0.5 * colWidth[j], pt.Y - rowWidth_[i] - 0.5 * rowWidth[i], 0);
@@ -467,7 +470,7 @@ namespace lorlaVik
             acDb.BlockTableRecord btr = tr.GetObject(acDb.HostApplicationServices.WorkingDatabase.CurrentSpaceId, acDb.OpenMode.ForWrite) as acDb.BlockTableRecord;
             acDb.DBObjectCollection oc = new acDb.DBObjectCollection();
             string[] content = (header + "\n" + contents).Split('\n');
-            string[] headers = header != "" ? header.Split('\t') : content[0].Split('\t');
+            string[] headers = header != "" ? header.Split('\t') : content[1].Split('\t');
 
             int numRow = content.Length;
             int numCol = headers.Length + 1;

@@ -236,10 +236,10 @@ namespace lorlaVik
             }
             CopyJig jig = new CopyJig(array, basePoint, jigopts);
             PromptResult pr = ed.Drag(jig);
+            stat = pr.Status;
             if (pr.Status == PromptStatus.OK) // 已经接受了不允许更改，应该明确接受和退出命令两种情况
             {
                 basePoint = basePoint.TransformBy(jig.Transform);
-                stat = pr.Status;
             }
             else if (pr.Status == PromptStatus.Keyword)
             {
@@ -278,7 +278,7 @@ namespace lorlaVik
                 jppo.UserInputControls = UserInputControls.Accept3dCoordinates;
                 if (ppo.AllowNone)
                 {
-                    jppo.UserInputControls = UserInputControls.NullResponseAccepted;
+                    jppo.UserInputControls |= UserInputControls.NullResponseAccepted;
                 }
                 JigGetPoint tableJig = new JigGetPoint(jigdbs, ppo.BasePoint, jppo);
                 PromptResult ppr = AcadApp.DocumentManager.MdiActiveDocument.Editor.Drag(tableJig);
@@ -314,7 +314,7 @@ namespace lorlaVik
                 jigopts.UseBasePoint = true;
                 jigopts.Cursor = CursorType.RubberBand;
                 jigopts.UserInputControls = UserInputControls.Accept3dCoordinates;
-                jigopts.UserInputControls = UserInputControls.NullResponseAccepted;
+                jigopts.UserInputControls |= UserInputControls.NullResponseAccepted;
 
                 MoveAndExtendJig jig = new MoveAndExtendJig(Bound_ent, inc_ent, out_bspt, jigopts); // 删除掉jigopts.UserInputControls = UserInputControls.NullResponseAccepted;会报错空？：AutoCAD maintain an object contained in an invalid database
                 var dr = AcadApp.DocumentManager.MdiActiveDocument.Editor.Drag(jig);

@@ -49,7 +49,7 @@ namespace lorlaVik
                         // owned by the current space unless it is one of the two attribute types.
                         if (tr.GetObject(res.ObjectId, OpenMode.ForRead) is Entity ent && AllowedClass.Contains(ent.GetType())
                             && (!Changeable || (ent.OwnerId == db.CurrentSpaceId
-                            || ent.GetType() == typeof(Attribute) || ent.GetType() == typeof(AttributeReference))))
+                            || ent.GetType() == typeof(AttributeDefinition) || ent.GetType() == typeof(AttributeReference))))
                         {
                             break;
                         }
@@ -341,8 +341,7 @@ namespace lorlaVik
                     EDs.WriteLine(result, "");
                     return PromptStatus.None;
                 }
-                // Repeat calls always pass true where the first call passed stt.
-                pst = Jigs.InsertTableGetPoint(ppo, result, ref retstr, header, ref n, ref key, Regs.Get(path, "Textsize", 1.0), true);
+                pst = Jigs.InsertTableGetPoint(ppo, result, ref retstr, header, ref n, ref key, Regs.Get(path, "Textsize", 1.0), stt);
             }
             return pst;
         }
@@ -455,9 +454,12 @@ namespace lorlaVik
             PromptOpenFileOptions peo = new PromptOpenFileOptions(prompt != "" ? prompt : "\nSelect file");
             peo.Filter = filter;
             value = Regs.Get(path, kname, value);
-            // The trailing separator makes the saved file's folder the initial directory.
-            peo.InitialDirectory = IO.Path.GetDirectoryName(value) + "\\";
-            peo.InitialFileName = IO.Path.GetFileName(value);
+            if (value != "")
+            {
+                // The trailing separator makes the saved file's folder the initial directory.
+                peo.InitialDirectory = IO.Path.GetDirectoryName(value) + "\\";
+                peo.InitialFileName = IO.Path.GetFileName(value);
+            }
             peo.TransferRemoteFiles = false;
             PromptFileNameResult fn = ed.GetFileNameForOpen(peo);
             if (fn.Status == PromptStatus.OK)
