@@ -178,12 +178,12 @@ namespace lorlaVik
                 // Create Folder
                 string foldertmp = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\Temp_" + Path.GetRandomFileName();
                 if (!Directory.Exists(foldertmp)) Directory.CreateDirectory(foldertmp);
-                d = foldertmp;
                 // Copy file
                 string f = Path.GetFileName(dwgpath);
                 string newpath = foldertmp + "\\" + f;
                 System.IO.File.Copy(dwgpath, newpath, true);
                 db.ReadDwgFile(newpath, System.IO.FileShare.Read, true, "");
+                d = foldertmp;
             }
         }
         public static List<BlockProperties> GetAllBlock()
@@ -212,36 +212,30 @@ namespace lorlaVik
             // ReadDwgFile.
             Database db = new Database(false, true);
             string d = "";
-            try
+            TryReadFile(db, path, ref d);
+            Transaction tr = db.TransactionManager.StartTransaction();
+            using (tr)
             {
-                TryReadFile(db, path, ref d);
-                Transaction tr = db.TransactionManager.StartTransaction();
-                using (tr)
+                BlockTable acTbl = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
+                ObjectIdCollection ids = new ObjectIdCollection();
+                foreach (ObjectId id in acTbl)
                 {
-                    BlockTable acTbl = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    ObjectIdCollection ids = new ObjectIdCollection();
-                    foreach (ObjectId id in acTbl)
+                    BlockTableRecord bd = tr.GetObject(id, OpenMode.ForRead) as BlockTableRecord;
+                    // Neu khong phai Model hay Layout
+                    if (!bd.IsLayout & !bd.IsAnonymous)
                     {
-                        BlockTableRecord bd = tr.GetObject(id, OpenMode.ForRead) as BlockTableRecord;
-                        // Neu khong phai Model hay Layout
-                        if (!bd.IsLayout & !bd.IsAnonymous)
-                        {
-                            // A case-insensitive substring match, where an empty filter keeps every
-                            // name. Model space, paper space layouts and anonymous blocks are never
-                            // listed.
-                            if ((filter != "" ? bd.Name.ToUpper().Contains(filter.ToUpper()) : true))
-                                listnames.Add(bd.Name);
-                        }
+                        // A case-insensitive substring match, where an empty filter keeps every
+                        // name. Model space, paper space layouts and anonymous blocks are never
+                        // listed.
+                        if ((filter != "" ? bd.Name.ToUpper().Contains(filter.ToUpper()) : true))
+                            listnames.Add(bd.Name);
                     }
-                    tr.Commit();
                 }
+                tr.Commit();
             }
-            finally
-            {
-                db.Dispose();
-                // Xoa file tam
-                if (Directory.Exists(d)) Directory.Delete(d, true);
-            }
+            db.Dispose();
+            // Xoa file tam
+            if (Directory.Exists(d)) Directory.Delete(d, true);
             return listnames;
         }
         public static List<BlockProperties> GetAllBlock(string keypath, string kname, string defaultpath)
@@ -255,27 +249,21 @@ namespace lorlaVik
             if (!System.IO.File.Exists(path)) return listnames;
             Database db = new Database(false, true);
             string d = "";
-            try
+            TryReadFile(db, path, ref d);
+            Transaction tr = db.TransactionManager.StartTransaction();
+            using (tr)
             {
-                TryReadFile(db, path, ref d);
-                Transaction tr = db.TransactionManager.StartTransaction();
-                using (tr)
+                BlockTable acTbl = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
+                ObjectIdCollection ids = new ObjectIdCollection();
+                foreach (ObjectId id in acTbl)
                 {
-                    BlockTable acTbl = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    ObjectIdCollection ids = new ObjectIdCollection();
-                    foreach (ObjectId id in acTbl)
-                    {
-                        listnames.Add(new BlockProperties(id, db));
-                    }
-                    tr.Commit();
+                    listnames.Add(new BlockProperties(id, db));
                 }
+                tr.Commit();
             }
-            finally
-            {
-                db.Dispose();
-                // Xoa file tam
-                if (Directory.Exists(d)) Directory.Delete(d, true);
-            }
+            db.Dispose();
+            // Xoa file tam
+            if (Directory.Exists(d)) Directory.Delete(d, true);
             return listnames;
         }
         /// <summary>
@@ -358,34 +346,28 @@ namespace lorlaVik
                 if (!System.IO.File.Exists(filepath)) return bl;
                 Database wdb = new Database(false, true);
                 string d = "";
-                try
+                TryReadFile(wdb, filepath, ref d);
+                using (Transaction t = wdb.TransactionManager.StartTransaction())
                 {
-                    TryReadFile(wdb, filepath, ref d);
-                    using (Transaction t = wdb.TransactionManager.StartTransaction())
+                    BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
+                    ObjectIdCollection ids = new ObjectIdCollection();
+                    if (bwt.Has(blockName))
                     {
-                        BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                        ObjectIdCollection ids = new ObjectIdCollection();
-                        if (bwt.Has(blockName))
-                        {
-                            bid = bwt[blockName];
-                            ids.Add(bid);
-                            IdMapping mapping = new IdMapping();
-                            // DuplicateRecordCloning.Ignore leaves any record of the same name already
-                            // in db untouched. The mapping translates the id from wdb into its id in
-                            // db, and only that translated id stays usable once wdb is disposed.
-                            wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
-                            bid = mapping[bid].Value;
-                        }
+                        bid = bwt[blockName];
+                        ids.Add(bid);
+                        IdMapping mapping = new IdMapping();
+                        // DuplicateRecordCloning.Ignore leaves any record of the same name already
+                        // in db untouched. The mapping translates the id from wdb into its id in
+                        // db, and only that translated id stays usable once wdb is disposed.
+                        wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
+                        bid = mapping[bid].Value;
                     }
                 }
-                finally
-                {
-                    // Dispose wdb before deleting the temporary folder, because a database keeps the
-                    // drawing file it read open and the delete would otherwise fail.
-                    wdb.Dispose();
-                    // Xoa file tam
-                    if (Directory.Exists(d)) Directory.Delete(d, true);
-                }
+                // Dispose wdb before deleting the temporary folder, because a database keeps the
+                // drawing file it read open and the delete would otherwise fail.
+                wdb.Dispose();
+                // Xoa file tam
+                if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
                 // co
                 if (bid != ObjectId.Null)
@@ -447,29 +429,23 @@ namespace lorlaVik
                 if (!System.IO.File.Exists(path)) return bl;
                 Database wdb = new Database(false, true);
                 string d = "";
-                try
+                TryReadFile(wdb, path, ref d);
+                using (Transaction t = wdb.TransactionManager.StartTransaction())
                 {
-                    TryReadFile(wdb, path, ref d);
-                    using (Transaction t = wdb.TransactionManager.StartTransaction())
+                    BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
+                    ObjectIdCollection ids = new ObjectIdCollection();
+                    if (bwt.Has(blockName))
                     {
-                        BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                        ObjectIdCollection ids = new ObjectIdCollection();
-                        if (bwt.Has(blockName))
-                        {
-                            bid = bwt[blockName];
-                            ids.Add(bid);
-                            IdMapping mapping = new IdMapping();
-                            wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
-                            bid = mapping[bid].Value;
-                        }
+                        bid = bwt[blockName];
+                        ids.Add(bid);
+                        IdMapping mapping = new IdMapping();
+                        wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
+                        bid = mapping[bid].Value;
                     }
                 }
-                finally
-                {
-                    wdb.Dispose();
-                    // Xoa file tam
-                    if (Directory.Exists(d)) Directory.Delete(d, true);
-                }
+                wdb.Dispose();
+                // Xoa file tam
+                if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
                 // co
                 if (bid != ObjectId.Null)
@@ -516,29 +492,23 @@ namespace lorlaVik
                 if (!System.IO.File.Exists(path)) return bid;
                 Database wdb = new Database(false, true);
                 string d = "";
-                try
+                TryReadFile(wdb, path, ref d);
+                using (Transaction t = wdb.TransactionManager.StartTransaction())
                 {
-                    TryReadFile(wdb, path, ref d);
-                    using (Transaction t = wdb.TransactionManager.StartTransaction())
+                    BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
+                    ObjectIdCollection ids = new ObjectIdCollection();
+                    if (bwt.Has(blockName))
                     {
-                        BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                        ObjectIdCollection ids = new ObjectIdCollection();
-                        if (bwt.Has(blockName))
-                        {
-                            bid = bwt[blockName];
-                            ids.Add(bid);
-                            IdMapping mapping = new IdMapping();
-                            wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
-                            bid = mapping[bid].Value;  
-                        }
+                        bid = bwt[blockName];
+                        ids.Add(bid);
+                        IdMapping mapping = new IdMapping();
+                        wdb.WblockCloneObjects(ids, db.BlockTableId, mapping, DuplicateRecordCloning.Ignore, false);
+                        bid = mapping[bid].Value;  
                     }
                 }
-                finally
-                {
-                    wdb.Dispose();
-                    // Xoa file tam
-                    if (Directory.Exists(d)) Directory.Delete(d, true);
-                }
+                wdb.Dispose();
+                // Xoa file tam
+                if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
                 tr.Commit();
             }
@@ -567,47 +537,41 @@ namespace lorlaVik
                 if (!System.IO.File.Exists(path)) return dbobjs;
                 Database wdb = new Database(false, true);
                 string d = "";
-                try
+                TryReadFile(wdb, path, ref d);
+                using (Transaction t = wdb.TransactionManager.StartTransaction())
                 {
-                    TryReadFile(wdb, path, ref d);
-                    using (Transaction t = wdb.TransactionManager.StartTransaction())
+                    BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
+                    ObjectIdCollection ids = new ObjectIdCollection();
+                    if (bwt.Has(blockName))
                     {
-                        BlockTable bwt = t.GetObject(wdb.BlockTableId, OpenMode.ForRead) as BlockTable;
-                        ObjectIdCollection ids = new ObjectIdCollection();
-                        if (bwt.Has(blockName))
+                        bid = bwt[blockName];
+                        ids.Add(bid);
+                        // Nothing is cloned into db here. The exploded objects and attribute
+                        // references are new objects in no database, and the caller must append or
+                        // dispose them.
+                        bl = new BlockReference(p, bid);
+                        bl.ScaleFactors = new Scale3d(scale, scale, scale);
+                        bl.Rotation = angle;
+                        bl.Explode(dbobjs);
+                        BlockTableRecord blockDef = bid.GetObject(OpenMode.ForRead) as BlockTableRecord;
+                        if (blockDef != null)
                         {
-                            bid = bwt[blockName];
-                            ids.Add(bid);
-                            // Nothing is cloned into db here. The exploded objects and attribute
-                            // references are new objects in no database, and the caller must append or
-                            // dispose them.
-                            bl = new BlockReference(p, bid);
-                            bl.ScaleFactors = new Scale3d(scale, scale, scale);
-                            bl.Rotation = angle;
-                            bl.Explode(dbobjs);
-                            BlockTableRecord blockDef = bid.GetObject(OpenMode.ForRead) as BlockTableRecord;
-                            if (blockDef != null)
+                            foreach (ObjectId id in blockDef)
                             {
-                                foreach (ObjectId id in blockDef)
+                                AttributeDefinition ad = id.GetObject(OpenMode.ForRead) as AttributeDefinition;
+                                if (ad != null && !ad.Constant)
                                 {
-                                    AttributeDefinition ad = id.GetObject(OpenMode.ForRead) as AttributeDefinition;
-                                    if (ad != null && !ad.Constant)
-                                    {
-                                        AttributeReference ar = new AttributeReference();
-                                        ar.SetAttributeFromBlock(ad, bl.BlockTransform);
-                                        dbobjs.Add(ar);
-                                    }
+                                    AttributeReference ar = new AttributeReference();
+                                    ar.SetAttributeFromBlock(ad, bl.BlockTransform);
+                                    dbobjs.Add(ar);
                                 }
                             }
                         }
                     }
                 }
-                finally
-                {
-                    wdb.Dispose();
-                    // Xoa file tam
-                    if (Directory.Exists(d)) Directory.Delete(d, true);
-                }
+                wdb.Dispose();
+                // Xoa file tam
+                if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
                 // A definition already in db is exploded the same way as one read from the file.
                 if (bl == null && bid != ObjectId.Null && !bid.IsErased)
