@@ -573,6 +573,24 @@ namespace lorlaVik
                 // Xoa file tam
                 if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
+                // A definition already in db is exploded the same way as one read from the file.
+                if (bl == null && bid != ObjectId.Null && !bid.IsErased)
+                {
+                    bl = new BlockReference(p, bid);
+                    bl.ScaleFactors = new Scale3d(scale, scale, scale);
+                    bl.Rotation = angle;
+                    bl.Explode(dbobjs);
+                    foreach (ObjectId id in (BlockTableRecord)bid.GetObject(OpenMode.ForRead))
+                    {
+                        AttributeDefinition ad = id.GetObject(OpenMode.ForRead) as AttributeDefinition;
+                        if (ad != null && !ad.Constant)
+                        {
+                            AttributeReference ar = new AttributeReference();
+                            ar.SetAttributeFromBlock(ad, bl.BlockTransform);
+                            dbobjs.Add(ar);
+                        }
+                    }
+                }
                 tr.Commit();
             }
             return dbobjs;
