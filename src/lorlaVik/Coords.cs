@@ -382,6 +382,7 @@ namespace lorlaVik
                                     pts.Add(p);
                             }
                         }
+                        dbObj.Dispose();
                     }
                     goto end;
                 }
@@ -440,20 +441,18 @@ namespace lorlaVik
                     (tr.GetObject(ids[i], OpenMode.ForWrite) as Vertex2d).Position = pts[i];
                 if (pts.Count > ids.Count)
                 {
-                    BlockTableRecord btr = (BlockTableRecord)tr.GetObject(HostApplicationServices.WorkingDatabase.CurrentSpaceId, OpenMode.ForWrite);
                     for (int i = ids.Count; i < pts.Count; i++)
                     {
                         Vertex2d v = new Vertex2d(pts[i], 0, 0, 0, 0);
-                        btr.AppendEntity(v);
-                        tr.AddNewlyCreatedDBObject(v, true);
                         p2.AppendVertex(v);
+                        tr.AddNewlyCreatedDBObject(v, true);
                     }
 
                 }
                 else
                 {
                     for (int i = pts.Count; i < ids.Count; i++)
-                        (tr.GetObject(ids[pts.Count], OpenMode.ForWrite) as Vertex2d).Erase(true);
+                        (tr.GetObject(ids[i], OpenMode.ForWrite) as Vertex2d).Erase(true);
                 }
                 return;
             }
@@ -467,20 +466,18 @@ namespace lorlaVik
                     (tr.GetObject(ids[i], OpenMode.ForWrite) as PolylineVertex3d).Position = pts[i];
                 if (pts.Count > ids.Count)
                 {
-                    BlockTableRecord btr = (BlockTableRecord)tr.GetObject(HostApplicationServices.WorkingDatabase.CurrentSpaceId, OpenMode.ForWrite);
                     for (int i = ids.Count; i < pts.Count; i++)
                     {
                         PolylineVertex3d v = new PolylineVertex3d(pts[i]);
-                        btr.AppendEntity(v);
-                        tr.AddNewlyCreatedDBObject(v, true);
                         p3.AppendVertex(v);
+                        tr.AddNewlyCreatedDBObject(v, true);
                     }
 
                 }
                 else
                 {
                     for (int i = pts.Count; i < ids.Count; i++)
-                        (tr.GetObject(ids[pts.Count], OpenMode.ForWrite) as PolylineVertex3d).Erase(true);
+                        (tr.GetObject(ids[i], OpenMode.ForWrite) as PolylineVertex3d).Erase(true);
                 }
                 return;
             }
@@ -495,21 +492,18 @@ namespace lorlaVik
             Circle c = obj as Circle;
             if (c != null)
             {
-                pts.Add(c.Center);
+                c.Center = pts[0];
                 return;
             }
             Entity e = obj as Entity;
             if (e != null)
             {
+                // As in Get, the box is read in UCS; the entity is moved so that the box's first
+                // corner lands on pts[0].
                 Extents3d extend = e.GeometricExtents;
-                extend.TransformBy(m);
+                extend.TransformBy(m.Inverse());
                 Point3d min = extend.MinPoint;
-                Point3d max = extend.MaxPoint;
-                pts.Add(min);
-                pts.Add(new Point3d(min.X, max.Y, 0));
-                pts.Add(max);
-                pts.Add(new Point3d(max.X, min.Y, 0));
-                pts.Add(min);
+                e.TransformBy(Matrix3d.Displacement(min.GetVectorTo(pts[0]).TransformBy(m)));
             }
         }
         /// <summary>
@@ -522,7 +516,7 @@ namespace lorlaVik
         {
             Point3dCollection pts = Get(c);
             Point3dCollection ptsoffset = new Point3dCollection();            
-            for (int i = 0; i < pts.Count; i++)
+            for (int i = 0; i < pts.Count - 1; i++)
             {
                 Point3d p1 = pts[i];
                 Point3d p2 = i < pts.Count - 1 ? pts[i + 1] : pts[0];
@@ -564,15 +558,22 @@ namespace lorlaVik
         /// </summary>
         public static object GetPolyLineCentroid(DBObjectCollection objs)
         {
+            DBObjectCollection regions = new DBObjectCollection();
             try
             {
-                Solid3d poly = new Solid3d();
-                poly.Extrude(Region.CreateFromCurves(objs)[0] as Region, 1, 0);
-                Point3d centroid = new Point3d(poly.MassProperties.Centroid.X, poly.MassProperties.Centroid.Y, 0);
-                poly.Dispose();
-                return centroid;
+                using (Solid3d poly = new Solid3d())
+                {
+                    regions = Region.CreateFromCurves(objs);
+                    poly.Extrude(regions[0] as Region, 1, 0);
+                    Point3d centroid = new Point3d(poly.MassProperties.Centroid.X, poly.MassProperties.Centroid.Y, 0);
+                    return centroid;
+                }
             }
             catch { }
+            finally
+            {
+                foreach (DBObject r in regions) r.Dispose();
+            }
             return null;
         }
         public static object GetPolyLineCentroid(DBObject obj)

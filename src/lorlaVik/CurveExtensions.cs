@@ -5,8 +5,7 @@ using System;
 namespace lorlaVik {
     public static class CurveExtensions {
         public static Point3d[] IntersectWith(this Curve cur, Plane p, Intersect its = Intersect.OnBothOperands) {
-            {
-                var result = new Point3dCollection();
+            using (var result = new Point3dCollection()) {
                     
                 // The projection onto the plane along its normal may fail or give another type.
                 // Then the cast is null and an empty array is returned.
@@ -28,6 +27,9 @@ namespace lorlaVik {
 
                 var dd = Math.Abs( angl - angl1);
 
+                // A difference near a full turn is the same direction across the wrap point.
+                if (dd > Math.PI*1.5)
+                    dd = Math.PI*2 - dd;
                 // A difference near pi means opposite directions, so reversed curves still count
                 // as parallel. For example, angles 0.1 and pi+0.1 give dd = pi, which folds to 0.
                 if (dd > Math.PI*0.9)

@@ -457,18 +457,18 @@ namespace lorlaVik
             catch
             {
             }
-            // Extending the start is tried first; false means the start could not be extended and
-            // the end was extended instead.
+            // Extending the start is tried first; false means the start could not be extended, and
+            // the end is extended instead where it can be.
             try
             {
                 c.Extend(true, p);
             }
             catch
             {
+                r = false;
                 try
                 {
                     c.Extend(false, p);
-                    r = false;
                 }
                 catch { }
             }
@@ -541,7 +541,8 @@ namespace lorlaVik
             DBObjectCollection polylines = new DBObjectCollection();
             DBObjectCollection curves = GetIntersectionCurves(Bound_Curve, pl);
 
-            Polyline bound = null;
+            Curve bound = null;
+            if (curves.Count == 0) return polylines;
             if (curves.Count > 1)
             {
                 // Pieces of the boundary are sorted longest first; with two or more pieces the
@@ -550,20 +551,20 @@ namespace lorlaVik
                 {
                     for (int j = i + 1; j < curves.Count; j++)
                     {
-                        Polyline ii = curves[i] as Polyline;
-                        Polyline jj = curves[j] as Polyline;
-                        if (ii.Length < jj.Length)
+                        Curve ii = curves[i] as Curve;
+                        Curve jj = curves[j] as Curve;
+                        if (ii.Length() < jj.Length())
                         {
                             curves[i] = jj;
                             curves[j] = ii;
                         }
                     }
                 }
-                bound = curves[1] as Polyline;
+                bound = curves[1] as Curve;
             }
             else
             {
-                bound = curves[0] as Polyline;
+                bound = curves[0] as Curve;
             }
             var closingPoint = Coords.Get(bound);
             curves = GetIntersectionCurves(pl, bound);
@@ -596,8 +597,9 @@ namespace lorlaVik
                 double ind = pl.GetParameterAtPoint(cp);
                 // Polyline parameters count vertices, so rounding up gives the index after the
                 // segment's start: a closest point at parameter 2.4 puts the new vertex at index
-                // 3, between vertices 2 and 3. A point at the very start goes in front at index 0.
-                pl.AddVertexAt(ind == 0 ? 0 : (int)Math.Ceiling(ind), new Point2d(p.X, p.Y), 0, 0, 0);
+                // 3, between vertices 2 and 3. A point at the very start goes in front at index 0,
+                // and one at the very end goes after the last vertex.
+                pl.AddVertexAt(ind == 0 ? 0 : ind == pl.EndParam ? pl.NumberOfVertices : (int)Math.Ceiling(ind), new Point2d(p.X, p.Y), 0, 0, 0);
             }
             else
             {
@@ -871,6 +873,8 @@ namespace lorlaVik
             double a1 = cv.Area;
             DBObjectCollection dbs = cv.GetOffsetCurves(offset);
             Curve cv1 = null;
+            // The side cv1 came from; a wrong area below is retried on the other side only.
+            double side = offset;
             if (dbs.Count > 0)
             {
                 cv1 = dbs[0] as Curve;
@@ -879,6 +883,7 @@ namespace lorlaVik
             {
                 // When nothing comes back on the requested side, the opposite side is tried and
                 // the area test below decides. Only the first curve of any result is used.
+                side = -offset;
                 dbs = cv.GetOffsetCurves(-offset);
                 if (dbs.Count > 0)
                 {
@@ -894,7 +899,7 @@ namespace lorlaVik
                 {
                     if (cv1.Area > a1)
                     {
-                        dbs = cv.GetOffsetCurves(-offset);
+                        dbs = cv.GetOffsetCurves(-side);
                         if (dbs.Count > 0)
                         {
                             cv1 = dbs[0] as Curve;
@@ -910,7 +915,7 @@ namespace lorlaVik
                 {
                     if (cv1.Area < a1)
                     {
-                        dbs = cv.GetOffsetCurves(-offset);
+                        dbs = cv.GetOffsetCurves(-side);
                         if (dbs.Count > 0)
                         {
                             cv1 = dbs[0] as Curve;

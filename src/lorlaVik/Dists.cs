@@ -173,13 +173,15 @@ namespace lorlaVik
             }
             // The segment is a Curve, so each object is measured by the curve branches of
             // DistToObject.
-            Line line = new Line(p1, p2);
-            foreach (DBObject dbobject in dbs)
+            using (Line line = new Line(p1, p2))
             {
-                double num = DistToObject(line, dbobject);
-                if (num < neardst && num >= 0.0)
+                foreach (DBObject dbobject in dbs)
                 {
-                    dbobjectCollection.Add(dbobject);
+                    double num = DistToObject(line, dbobject);
+                    if (num < neardst && num >= 0.0)
+                    {
+                        dbobjectCollection.Add(dbobject);
+                    }
                 }
             }
             return dbobjectCollection;

@@ -39,6 +39,7 @@ namespace lorlaVik
 					else
 					{
 						region.BooleanOperation(BooleanOperationType.BoolUnite, region2);
+						region2.Dispose();
 					}
 				}
 			}
