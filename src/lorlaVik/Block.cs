@@ -368,8 +368,8 @@ namespace lorlaVik
         }
 
         /// <summary>
-        /// Returns "" when the id is not a block reference. The transaction is committed before the
-        /// overload opens its own.
+        /// Returns "" when the id is not a block reference. The overload runs while the reference is
+        /// still open in this transaction.
         /// </summary>
         public static string Attribute(ObjectId id, string tag, string value = null)
         {
@@ -379,8 +379,7 @@ namespace lorlaVik
             {
                 if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br)
                 {
-                    tr.Commit();
-                    return Attribute(br, tag, value);
+                    res = Attribute(br, tag, value);
                 }
                 tr.Commit();
             }
@@ -438,10 +437,9 @@ namespace lorlaVik
             using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
 
             {
-                if (tr.GetObject(id, OpenMode.ForRead) is BlockReference br)                    
+                if (tr.GetObject(id, value == null ? OpenMode.ForRead : OpenMode.ForWrite) is BlockReference br)                    
                 {
-                    tr.Commit();
-                    return Property(br, pros, value);
+                    res = Property(br, pros, value);
                 }
                 tr.Commit();
             }

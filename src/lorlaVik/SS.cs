@@ -326,7 +326,7 @@ namespace lorlaVik
 
                 // The type must match exactly, so types derived from BlockReference, such as
                 // Table, do not have their attributes changed.
-                if (ent.GetType() == typeof(BlockReference))
+                if (ent != null && ent.GetType() == typeof(BlockReference))
                 {
                     // Attribute references have their own Visible flag, so each one is set along
                     // with the block.

@@ -17,13 +17,15 @@ namespace lorlaVik
 		{
 			// If nothing contributes, this default-constructed Extents3d is returned unchanged.
 			Extents3d ext = new Extents3d();
+			bool first = true;
 			foreach (ObjectId item in ids)
 			{
 				if (tr.GetObject(item, OpenMode.ForRead) is Entity ent && ent != null)
 				{
 					if (ent.Bounds.HasValue)
 					{
-						ext.AddExtents(ent.Bounds.Value);
+						// The first box replaces the default one, which would otherwise pull in the origin.
+						if (first) { ext = ent.Bounds.Value; first = false; } else ext.AddExtents(ent.Bounds.Value);
 					}
 				}
 			}

@@ -64,7 +64,7 @@ namespace lorlaVik {
 						// forceOpenOnLockedLayer is true, so entities on locked layers are erased
 						// too. An id that cannot be opened or erased is skipped, and the rest are
 						// still committed.
-						Entity ent = (Entity)tr.GetObject(id, OpenMode.ForWrite, false, true);
+						Entity ent = (Entity)tr.GetObject(id, OpenMode.ForWrite, !erase, true);
 						ent.Erase(erase);
 					} catch { }
 				}
@@ -79,7 +79,7 @@ namespace lorlaVik {
 			// Each call uses its own transaction. On failure nothing is committed.
 			using (Transaction tr = id.Database.TransactionManager.StartTransaction()) {
 				try {
-					Entity ent=(Entity)tr.GetObject(id, OpenMode.ForWrite, false, true);
+					Entity ent=(Entity)tr.GetObject(id, OpenMode.ForWrite, !erase, true);
 					ent.Erase(erase);
 					tr.Commit();
 				} catch { }
@@ -110,7 +110,7 @@ namespace lorlaVik {
 
 					tr.Commit();
 				}
-			} catch { }
+			} catch { id = ObjectId.Null; }
 			return id;
 		}
 		public static ObjectIdCollection AddToDatabase(DBObjectCollection dbs) {
@@ -131,7 +131,7 @@ namespace lorlaVik {
 
 					tr.Commit();
 				}
-			} catch { }
+			} catch { ids.Clear(); }
 
 			return ids;
 		}
