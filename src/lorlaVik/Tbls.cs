@@ -573,37 +573,21 @@ namespace lorlaVik
                 // Xoa file tam
                 if (Directory.Exists(d)) Directory.Delete(d, true);
             a:
-                // A definition already in db is exploded the same way as one read from the file.
-                if (bl == null && bid != ObjectId.Null && !bid.IsErased)
-                {
-                    bl = new BlockReference(p, bid);
-                    bl.ScaleFactors = new Scale3d(scale, scale, scale);
-                    bl.Rotation = angle;
-                    bl.Explode(dbobjs);
-                    foreach (ObjectId id in (BlockTableRecord)bid.GetObject(OpenMode.ForRead))
-                    {
-                        AttributeDefinition ad = id.GetObject(OpenMode.ForRead) as AttributeDefinition;
-                        if (ad != null && !ad.Constant)
-                        {
-                            AttributeReference ar = new AttributeReference();
-                            ar.SetAttributeFromBlock(ad, bl.BlockTransform);
-                            dbobjs.Add(ar);
-                        }
-                    }
-                }
+                // A definition already in db is exploded as the overload below does it.
+                if (bl == null && bid != ObjectId.Null && !bid.IsErased) dbobjs = InitialBlockDBS(blockName, p, angle, new Scale3d(scale, scale, scale), db);
                 tr.Commit();
             }
             return dbobjs;
         }
         /// <summary>
-        /// Explodes a reference to a definition already in the working database. The result is
-        /// empty when the name is absent or the record is erased. Its objects belong to no
-        /// database.
+        /// Explodes a reference to a definition already in the working database, or in indb when
+        /// given. The result is empty when the name is absent or the record is erased. Its objects
+        /// belong to no database.
         /// </summary>
-        public static DBObjectCollection InitialBlockDBS(string blockName, Point3d p, double angle, Scale3d scale)
+        public static DBObjectCollection InitialBlockDBS(string blockName, Point3d p, double angle, Scale3d scale, Database indb = null)
         {
             DBObjectCollection dbobjs = new DBObjectCollection();
-            Database db = HostApplicationServices.WorkingDatabase;
+            Database db = indb == null ? HostApplicationServices.WorkingDatabase : indb;
             BlockReference bl = null;
             // Transaction
             Transaction tr = db.TransactionManager.StartTransaction();
