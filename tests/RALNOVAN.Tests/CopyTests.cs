@@ -150,6 +150,11 @@ namespace RALNOVAN.Tests
             Assert.Equal("x4.0", "x1.5".Increase(2.5, 3));
             Assert.Equal("L2,0", "L1,5".Increase(0.5, 3));
             Assert.Equal("abc2.5", "abc".Increase(2.5, 3));
+            // A zero keeps its width, a whole part of zero its fraction, a negative result one sign.
+            Assert.Equal("A1", "A0".Increase(1, 3));
+            Assert.Equal("A01", Maths.Increase("A00", 1));
+            Assert.Equal("1.0", "0.5".Increase(0.5, 3));
+            Assert.Equal("-1.0", "-1.5".Increase(0.5, 3));
         }
     }
 }

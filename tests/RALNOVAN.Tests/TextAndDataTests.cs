@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RALNOVAN.Tests
 {
-    /// <summary>Numbers read from and raised in text, and values read from extended data.</summary>
+    /// <summary>Numbers read from text, and values read from extended data.</summary>
     public class TextAndDataTests
     {
         [Fact]
@@ -15,15 +15,6 @@ namespace RALNOVAN.Tests
             Assert.Equal(2.5f, Maths.CFloat("abc", 2.5f));
             Assert.Equal(2.5, Maths.CDouble("abc", 2.5));
             Assert.Equal(7, Maths.CInt("abc", 7));
-        }
-
-        [Fact]
-        public void Increase_KeepsTheWidthAndSignOfTheNumber()
-        {
-            Assert.Equal("1.0", Maths.Increase("0.5", 0.5, 3));
-            Assert.Equal("-1.0", Maths.Increase("-1.5", 0.5, 3));
-            Assert.Equal("A1", Maths.Increase("A0", 1.0, 3));
-            Assert.Equal("A01", Maths.Increase("A00", 1));
         }
 
         [Fact]
