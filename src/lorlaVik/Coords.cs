@@ -519,7 +519,7 @@ namespace lorlaVik
             for (int i = 0; i < pts.Count - 1; i++)
             {
                 Point3d p1 = pts[i];
-                Point3d p2 = i < pts.Count - 1 ? pts[i + 1] : pts[0];
+                Point3d p2 = pts[i + 1];
                 ptsoffset.Add(p1);
                 double p1dis = c.GetDistAtPoint(p1);
                 // For the span ending at the last point, the full curve length is used. On a
