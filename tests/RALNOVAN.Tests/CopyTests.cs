@@ -22,9 +22,9 @@ namespace RALNOVAN.Tests
         public void Dispose() => Cad.SetStorePaid(false);
 
         [Fact]
-        public void J3_Manual_ChainsCopiesWithRisingNumbers()
+        public void Manual_ChainsCopiesWithRisingNumbers()
         {
-            var log = Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n5,-1\n\n123COPY\n0,0\n5,-1\n\n0,0\n10,0\n20,0\n30,0\n*Cancel*\n");
+            Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n5,-1\n\n123COPY\n0,0\n5,-1\n\n0,0\n10,0\n20,0\n30,0\n*Cancel*\n");
             var texts = Cad.Texts();
             Assert.Equal(new[] { "A-01", "A-02", "A-03", "A-04" }, texts.Select(t => t.TextString));
             Assert.Equal(new[] { 0.0, 10, 20, 30 }, texts.Select(t => t.Position.X));
@@ -36,7 +36,7 @@ namespace RALNOVAN.Tests
             Cad.Texts().Single(t => t.Position.DistanceTo(new Point3d(x, y, 0)) < 1e-6).TextString;
 
         [Fact]
-        public void J4_Array_NumbersEveryCellAndLeavesTheCopiesSelected()
+        public void Array_NumbersEveryCellAndLeavesTheCopiesSelected()
         {
             var log = Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n10,5\n25,12\n123COPY\n*Cancel*\n");
             Assert.Equal(9, Cad.Texts().Length);
@@ -48,7 +48,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J4_ArraySize_GivesTheGridWithoutAThirdPick()
+        public void ArraySize_GivesTheGridWithoutAThirdPick()
         {
             Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nA\n0,0\n10,5\nS\n2,3\n");
             // "2,3": the first number counts columns, the second rows.
@@ -58,7 +58,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J5_Rotation_NumberAndOffsetAlongTheTurnedAxis()
+        public void Rotation_NumberAndOffsetAlongTheTurnedAxis()
         {
             Cad.Session("TEXT\n0,0\n\nA-01\n123COPY\n0,0\n\nR\n0,0\n3,4\nO\n10\nN\n3\n");
             Assert.Equal(4, Cad.Texts().Length);
@@ -67,9 +67,9 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J6_Curve_CopiesAtTheCurvesInOrder()
+        public void Curve_CopiesAtTheCurvesInOrder()
         {
-            var log = Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n4,-1\n\nLINE\n10,0\n20,0\n\nARC\n40,0\n35,5\n30,0\n"
+            Cad.Session("TEXT\n0,0\n\nA-01\nLINE\n0,-1\n4,-1\n\nLINE\n10,0\n20,0\n\nARC\n40,0\n35,5\n30,0\n"
                 + "123COPY\n0,0\n2,-1\n\nC\n0,0\nW 9,-1 41,6\n\n");
             Assert.Equal(new[] { "A-01", "A-02", "A-03" }, Cad.Texts().Select(t => t.TextString));
             Assert.Equal("A-02", At(10, 0));
@@ -83,7 +83,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J7_Increment_IsKeptForTheNextRun()
+        public void Increment_IsKeptForTheNextRun()
         {
             var log = Cad.Session("TEXT\n0,0\n\n1.5\n123COPY\n0,0\n\nI\n0.5\n0,0\n10,0\n*Cancel*\n");
             Assert.Contains("Increment=0.5", log);
@@ -92,7 +92,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J7_Entity_PicksTheTextThatIncreases()
+        public void Entity_PicksTheTextThatIncreases()
         {
             Cad.Session("TEXT\n0,0\n\nA-01\nTEXT\n0,5\n\nB-10\n123COPY\n0,0\n0,5\n\nE\n0.5,5.5\n0,0\n10,0\n*Cancel*\n");
             Assert.Equal("B-11", At(10, 5));
@@ -100,7 +100,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J7_Multiple_RenumbersTheAttributeInsideEachCopiedBlock()
+        public void Multiple_RenumbersTheAttributeInsideEachCopiedBlock()
         {
             Cad.Session("INSERT\nROOM\n0,0\nNO=R-07\nNAME=Hall\n\n123COPY\n5,5\n\nMU\n1.5,7.5\n\n0,0\n20,0\n*Cancel*\n");
             var blocks = Cad.ModelSpace().OfType<BlockReference>().OrderBy(b => b.Position.X).ToArray();
@@ -110,7 +110,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J7_AllTags_RenumbersEveryAttribute()
+        public void AllTags_RenumbersEveryAttribute()
         {
             Cad.Session("INSERT\nROOM\n0,0\nNO=R-07\nSEQ=5\n\n123COPY\n5,5\n\nT\n0,0\n20,0\n*Cancel*\n");
             var copy = Cad.ModelSpace().OfType<BlockReference>().Single(b => b.Position.X == 20);

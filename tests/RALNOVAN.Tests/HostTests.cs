@@ -11,7 +11,7 @@ namespace RALNOVAN.Tests
     public class HostTests
     {
         [Fact]
-        public void J1_J11_LoadRunAndQuit_WithTheManifestUnreachable()
+        public void LoadRunAndQuit_WithTheManifestUnreachable()
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             var example = Path.Combine(bin, "..", "..", "..", "..", "..", "stubs", "example.txt");

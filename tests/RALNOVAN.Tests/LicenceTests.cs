@@ -32,7 +32,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J2_Check_ShowsNoLicenceAndWarnsOnce()
+        public void Check_ShowsNoLicenceAndWarnsOnce()
         {
             Cad.EnsureLoaded();
             Lics.Reset();

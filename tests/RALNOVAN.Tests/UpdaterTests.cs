@@ -126,7 +126,7 @@ namespace RALNOVAN.Tests
         // --- one test a job ------------------------------------------------
 
         [Fact]
-        public void J1_Load_NewerVersionReachesTrayNotice()
+        public void Load_NewerVersionReachesTrayNotice()
         {
             // A version no other test offers, so the notice can only come from this load's check.
             Offer("1.1.7");
@@ -142,7 +142,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J8_CheckNow_SaysUpToDate_OrShowsTheOffer()
+        public void CheckNow_SaysUpToDate_OrShowsTheOffer()
         {
             Offer("1.0.0");
             Register();
@@ -155,7 +155,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J9_Queue_StagesTheVerifiedZip_AndFetchesTheTool()
+        public void Queue_StagesTheVerifiedZip_AndFetchesTheTool()
         {
             Offer("1.1.0");
             var u = Offered();
@@ -172,7 +172,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J9_Queue_WrongHash_EndsInError()
+        public void Queue_WrongHash_EndsInError()
         {
             Offer("1.1.0", sha: new string('0', 64));
             var u = Offered();
@@ -186,7 +186,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J9_Cancel_RemovesThePendingInstall()
+        public void Cancel_RemovesThePendingInstall()
         {
             Offer("1.1.0");
             var u = Offered();
@@ -201,7 +201,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J9_SkipAndRemindLater_KeepLaterChecksQuiet()
+        public void SkipAndRemindLater_KeepLaterChecksQuiet()
         {
             Offer("1.1.0");
             var u = Offered();
@@ -218,7 +218,7 @@ namespace RALNOVAN.Tests
         }
 
         [Fact]
-        public void J10_Tool_ReplacesTheBundleFolder()
+        public void Tool_ReplacesTheBundleFolder()
         {
             Offer("1.1.0");
             MiveliaUpdater.QueueInstall(Offered());
