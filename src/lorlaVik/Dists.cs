@@ -49,38 +49,32 @@ namespace lorlaVik
             if (curve != null && curve2 != null)
             {
                 Point3d startPoint = curve.StartPoint;
-                Point3d closestPointTo = curve2.GetClosestPointTo(startPoint, false);
-                Point3d closestPointTo2 = curve.GetClosestPointTo(closestPointTo, false);
-                int num = 0;
+                Point3d onCurve2 = curve2.GetClosestPointTo(startPoint, false);
+                Point3d onCurve = curve.GetClosestPointTo(onCurve2, false);
+                int rounds = 0;
                 // Ends when a round trip lands exactly on the same point, otherwise after five
                 // more rounds.
-                while (closestPointTo2.DistanceTo(startPoint) > 0.0 && num++ < 5)
+                while (onCurve.DistanceTo(startPoint) > 0.0 && rounds++ < 5)
                 {
-                    startPoint = closestPointTo2;
-                    closestPointTo = curve2.GetClosestPointTo(startPoint, false);
-                    closestPointTo2 = curve.GetClosestPointTo(closestPointTo, false);
+                    startPoint = onCurve;
+                    onCurve2 = curve2.GetClosestPointTo(startPoint, false);
+                    onCurve = curve.GetClosestPointTo(onCurve2, false);
                 }
-                return closestPointTo2.DistanceTo(closestPointTo);
+                return onCurve.DistanceTo(onCurve2);
             }
             else
             {
-                Point3d point;
                 if (curve != null)
                 {
                     // obj2 is not a curve here, so BasePoint ignores the given point and default
                     // is enough.
-                    point = BasePoint(default, obj2);
-                    return Curves.MinDist(curve, point, false);
+                    return Curves.MinDist(curve, BasePoint(default, obj2), false);
                 }
-                Point3d point2;
                 if (curve2 != null)
                 {
-                    point2 = BasePoint(default, obj1);
-                    return Curves.MinDist(curve2, point2, false);
+                    return Curves.MinDist(curve2, BasePoint(default, obj1), false);
                 }
-                Point3d point3 = BasePoint(default, obj1);
-                Point3d point4 = BasePoint(default, obj2);
-                return point3.DistanceTo(point4);
+                return BasePoint(default, obj1).DistanceTo(BasePoint(default, obj2));
             }
         }
         /// <summary>
@@ -94,13 +88,13 @@ namespace lorlaVik
                 return null;
             }
             DBObject result = dbs[0];
-            double num = 100000.0;
+            double nearest = 100000.0;
             foreach (DBObject dbobject in dbs)
             {
-                double num2 = DistToPoint(wcs_pt, dbobject);
-                if (num2 < num && num2 >= 0.0)
+                double dist = DistToPoint(wcs_pt, dbobject);
+                if (dist < nearest && dist >= 0.0)
                 {
-                    num = num2;
+                    nearest = dist;
                     result = dbobject;
                 }
             }
@@ -117,19 +111,19 @@ namespace lorlaVik
                 return ObjectId.Null;
             }
             ObjectId result = ObjectId.Null;
-            double num = 100000.0;
+            double nearest = 100000.0;
             // Objects are only read, and the transaction ends without a commit.
             using (Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 foreach (ObjectId objectId in ids)
                 {
                     DBObject obj = transaction.GetObject(objectId, OpenMode.ForRead, false);
-                    double num2 = DistToPoint(wcs_pt, obj);
-                    if (num2 < num && num2 >= 0.0)
+                    double dist = DistToPoint(wcs_pt, obj);
+                    if (dist < nearest && dist >= 0.0)
                     {
-                        num = num2;
+                        nearest = dist;
                         result = objectId;
-                        if (num == 0.0)
+                        if (nearest == 0.0)
                         {
                             break;
                         }
@@ -138,7 +132,7 @@ namespace lorlaVik
             }
             // With nospace, only an object within tolerance counts. For example, a best distance
             // of 0.001 with the default 1E-08 gives ObjectId.Null.
-            if (nospace && num > tolerance)
+            if (nospace && nearest > tolerance)
             {
                 return ObjectId.Null;
             }
@@ -149,27 +143,27 @@ namespace lorlaVik
         /// </summary>
         public static DBObjectCollection NearThan(Point3d wcs_pt, DBObjectCollection dbs, double neardst = 1.0)
         {
-            DBObjectCollection dbobjectCollection = new DBObjectCollection();
+            DBObjectCollection near = new DBObjectCollection();
             if (dbs == null || dbs.Count == 0)
             {
-                return dbobjectCollection;
+                return near;
             }
             foreach (DBObject dbobject in dbs)
             {
-                double num = DistToPoint(wcs_pt, dbobject);
-                if (num < neardst && num >= 0.0)
+                double dist = DistToPoint(wcs_pt, dbobject);
+                if (dist < neardst && dist >= 0.0)
                 {
-                    dbobjectCollection.Add(dbobject);
+                    near.Add(dbobject);
                 }
             }
-            return dbobjectCollection;
+            return near;
         }
         public static DBObjectCollection NearThan(Point3d p1, Point3d p2, DBObjectCollection dbs, double neardst = 1.0)
         {
-            DBObjectCollection dbobjectCollection = new DBObjectCollection();
+            DBObjectCollection near = new DBObjectCollection();
             if (dbs == null || dbs.Count == 0)
             {
-                return dbobjectCollection;
+                return near;
             }
             // The segment is a Curve, so each object is measured by the curve branches of
             // DistToObject.
@@ -177,14 +171,14 @@ namespace lorlaVik
             {
                 foreach (DBObject dbobject in dbs)
                 {
-                    double num = DistToObject(line, dbobject);
-                    if (num < neardst && num >= 0.0)
+                    double dist = DistToObject(line, dbobject);
+                    if (dist < neardst && dist >= 0.0)
                     {
-                        dbobjectCollection.Add(dbobject);
+                        near.Add(dbobject);
                     }
                 }
             }
-            return dbobjectCollection;
+            return near;
         }
         /// <summary>
         /// The first match in collection order wins, not the nearest one. Returns null when none is

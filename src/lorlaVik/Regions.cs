@@ -29,17 +29,17 @@ namespace lorlaVik
 			Region region = null;
 			foreach (object obj in dbs_Curve)
 			{
-				Region region2 = FromCurve(obj as Curve);
-				if ((region2 != null))
+				Region curveRegion = FromCurve(obj as Curve);
+				if ((curveRegion != null))
 				{
 					if ((region == null))
 					{
-						region = region2;
+						region = curveRegion;
 					}
 					else
 					{
-						region.BooleanOperation(BooleanOperationType.BoolUnite, region2);
-						region2.Dispose();
+						region.BooleanOperation(BooleanOperationType.BoolUnite, curveRegion);
+						curveRegion.Dispose();
 					}
 				}
 			}
@@ -51,20 +51,20 @@ namespace lorlaVik
 			Region region = null;
 			try
 			{
-				DBObjectCollection dBObjectCollection = new DBObjectCollection();
+				DBObjectCollection curves = new DBObjectCollection();
 				Polyline polyline = curve as Polyline;
 				if ((polyline != null))
 				{
 					// Closes the caller's polyline in place so that it can bound a region.
 					polyline.Closed = true;
 				}
-				dBObjectCollection.Add(curve);
-				DBObjectCollection collection = Region.CreateFromCurves(dBObjectCollection);
-				if (collection.Count > 0)
+				curves.Add(curve);
+				DBObjectCollection regions = Region.CreateFromCurves(curves);
+				if (regions.Count > 0)
 				{
 					// Only the first region created is returned. Errors are written out and give
 					// null.
-					region = (collection[0] as Region);
+					region = (regions[0] as Region);
 				}
 			}
 			catch (Exception ex)
@@ -86,15 +86,15 @@ namespace lorlaVik
 			reg.Explode(lines);
 			// Vertices are taken in 2D on a plane through the origin with the region's normal,
 			// then mapped back to world coordinates.
-			Plane plane = new Plane(new Point3d(0.0, 0.0, 0.0), reg.Normal);
+			Plane plane = new Plane(Point3d.Origin, reg.Normal);
 			using (plane)
 			{
-				bool flag = false;
-				while (!flag && lines.Count > 0)
+				bool done = false;
+				while (!done && lines.Count > 0)
 				{
-					int num = 0;
-					int num2 = 0;
-					int num3 = -1;
+					int openCount = 0;
+					int nonCurveCount = 0;
+					int firstOpen = -1;
 					for (int i = 0; i < lines.Count; i++)
 					{
 						Curve curve = lines[i] as Curve;
@@ -102,7 +102,7 @@ namespace lorlaVik
 						{
 							// Non-curve pieces, such as nested regions, are counted so that
 							// chaining stops once only they remain.
-							num2++;
+							nonCurveCount++;
 						}
 						else if (curve.Closed)
 						{
@@ -113,16 +113,16 @@ namespace lorlaVik
 						}
 						else
 						{
-							num++;
-							if (num3 == -1)
+							openCount++;
+							if (firstOpen == -1)
 							{
-								num3 = i;
+								firstOpen = i;
 							}
 						}
 					}
-					if (num3 >= 0)
+					if (firstOpen >= 0)
 					{
-						Curve curve = (Curve)lines[num3];
+						Curve curve = (Curve)lines[firstOpen];
 						Polyline polyline = new Polyline();
 						polyline.SetPropertiesFrom(reg);
 						// The first segment's bulge sits on its start vertex. Later bulges are set
@@ -135,32 +135,31 @@ namespace lorlaVik
 						curve.Dispose();
 						// Stops when a pass connects nothing, so a gap in the outline ends this
 						// polyline instead of looping.
-						int num4 = lines.Count + 1;
-						while (lines.Count > num2 && lines.Count < num4)
+						int countBefore = lines.Count + 1;
+						while (lines.Count > nonCurveCount && lines.Count < countBefore)
 						{
-							num4 = lines.Count;
-							foreach (object obj in lines)
+							countBefore = lines.Count;
+							foreach (DBObject dbobject in lines)
 							{
-								DBObject dbobject = (DBObject)obj;
-								Curve curve2 = dbobject as Curve;
-								if ((curve2 == null))
+								Curve nextCurve = dbobject as Curve;
+								if ((nextCurve == null))
 								{
 									continue;
 								}
-								if (curve2.StartPoint == endPoint || curve2.EndPoint == endPoint)
+								if (nextCurve.StartPoint == endPoint || nextCurve.EndPoint == endPoint)
 								{
-									double num5 = Regions.BulgeFromCurve(curve2, curve2.EndPoint == endPoint);
-									if (num5 != 0.0)
+									double bulge = Regions.BulgeFromCurve(nextCurve, nextCurve.EndPoint == endPoint);
+									if (bulge != 0.0)
 									{
-										polyline.SetBulgeAt(polyline.NumberOfVertices - 1, num5);
+										polyline.SetBulgeAt(polyline.NumberOfVertices - 1, bulge);
 									}
-									if (curve2.StartPoint == endPoint)
+									if (nextCurve.StartPoint == endPoint)
 									{
-										endPoint = curve2.EndPoint;
+										endPoint = nextCurve.EndPoint;
 									}
 									else
 									{
-										endPoint = curve2.StartPoint;
+										endPoint = nextCurve.StartPoint;
 									}
 									polyline.AddVertexAt(polyline.NumberOfVertices, endPoint.Convert2d(plane), 0.0, 0.0, 0.0);
 									lines.Remove(dbobject);
@@ -171,24 +170,23 @@ namespace lorlaVik
 						}
 						polyline.TransformBy(Matrix3d.PlaneToWorld(plane));
 						collection.Add(polyline);
-						if (lines.Count == num2)
+						if (lines.Count == nonCurveCount)
 						{
-							flag = true;
+							done = true;
 						}
 					}
-					if (num2 > 0 && lines.Count > 0)
+					if (nonCurveCount > 0 && lines.Count > 0)
 					{
-						foreach (object obj2 in lines)
+						foreach (object piece in lines)
 						{
-							Region region = obj2 as Region;
+							Region region = piece as Region;
 							if ((region != null))
 							{
 								// Nested regions are converted recursively and their polylines
 								// added.
-								foreach (object obj3 in Regions.ToPolyline(region))
+								foreach (DBObject nestedCurve in Regions.ToPolyline(region))
 								{
-									DBObject dbobject2 = (DBObject)obj3;
-									collection.Add(dbobject2);
+									collection.Add(nestedCurve);
 								}
 								lines.Remove(region);
 								region.Dispose();
@@ -197,7 +195,7 @@ namespace lorlaVik
 					}
 					if (lines.Count == 0)
 					{
-						flag = true;
+						done = true;
 					}
 				}
 			}
@@ -213,16 +211,16 @@ namespace lorlaVik
 			Arc arc = cv as Arc;
 			if ((arc != null))
 			{
-				double num;
+				double startAngle;
 				if (arc.StartAngle > arc.EndAngle)
 				{
-					num = arc.StartAngle - 6.283185307179586;
+					startAngle = arc.StartAngle - 2 * Math.PI;
 				}
 				else
 				{
-					num = arc.StartAngle;
+					startAngle = arc.StartAngle;
 				}
-				result = Math.Tan((arc.EndAngle - num) / 4.0);
+				result = Math.Tan((arc.EndAngle - startAngle) / 4.0);
 				if (clockwise)
 				{
 					result = -result;
