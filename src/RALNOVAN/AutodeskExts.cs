@@ -72,9 +72,9 @@ namespace RALNOVAN
                                 {
                                     Name = blkname,
                                     Tag = attref.Tag,
-                                    Value = (attref as DBText).TextString,
-                                    Value0 = (attref as DBText).TextString,
-                                    ValueLast = (attref as DBText).TextString,
+                                    Value = attref.TextString,
+                                    Value0 = attref.TextString,
+                                    ValueLast = attref.TextString,
                                 });
                             }
                         }

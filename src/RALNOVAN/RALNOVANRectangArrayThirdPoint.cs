@@ -103,11 +103,11 @@ namespace RALNOVAN
                
                 // A cell width within 0.001 of zero gives zero columns instead of a division by
                 // it. The cast truncates toward zero, so 5.9 cells count as 5.
-                colnumber= lorlaVik.Maths.Eq(unitwidth, 0, 0.001) ? (int)(0) : (int)(v.X / unitwidth);
+                colnumber= lorlaVik.Maths.Eq(unitwidth, 0, 0.001) ? 0 : (int)(v.X / unitwidth);
                 
                 rownumber =0;
                 // Rows follow the same rule as columns, using the cell height.
-                rownumber = lorlaVik.Maths.Eq(unitheight, 0, 0.001) ? (int)(0) : rownumber = (int)(v.Y / unitheight);
+                rownumber = lorlaVik.Maths.Eq(unitheight, 0, 0.001) ? 0 : (int)(v.Y / unitheight);
                 xform = Matrix3d.Displacement(v);
                 // A drag against the cell direction gives a negative count. It is made positive
                 // and the cell size is negated, so the copies go toward the cursor.

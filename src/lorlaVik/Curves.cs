@@ -667,35 +667,35 @@ namespace lorlaVik
             // gives 0.
             if (cv.GetType() == typeof(Line))
             {
-                Line obline = (Line)cv as Line;
+                Line obline = (Line)cv;
                 return obline.Length;
 
             }
             if (cv.GetType() == typeof(Polyline))
             {
-                Polyline obline = (Polyline)cv as Polyline;
+                Polyline obline = (Polyline)cv;
                 return obline.Length;
 
             }
             else if (cv.GetType() == typeof(Polyline2d))
             {
-                Polyline2d obline = (Polyline2d)cv as Polyline2d;
+                Polyline2d obline = (Polyline2d)cv;
                 return obline.Length;
 
             }
             else if (cv.GetType() == typeof(Polyline3d))
             {
-                Polyline3d obline = (Polyline3d)cv as Polyline3d;
+                Polyline3d obline = (Polyline3d)cv;
                 return obline.Length;
             }
             else if (cv.GetType() == typeof(Arc))
             {
-                Arc obarc = (Arc)cv as Arc;
+                Arc obarc = (Arc)cv;
                 return obarc.Length;
             }
             else if (cv.GetType() == typeof(Spline))
             {
-                Spline spl = (Spline)cv as Spline;
+                Spline spl = (Spline)cv;
                 // Spline length is the distance between its start and end parameters.
                 double a = spl.GetDistanceAtParameter(spl.StartParam);
                 double b = spl.GetDistanceAtParameter(spl.EndParam);

@@ -763,7 +763,7 @@ namespace lorlaVik
         #endregion
 
         #region Layer
-        public static ObjectId AddLayer(string layername, bool isplottable = true, short colorIndex = (short)0, bool cmdecho = false)
+        public static ObjectId AddLayer(string layername, bool isplottable = true, short colorIndex = 0, bool cmdecho = false)
         {
             Document doc = ADoc.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;

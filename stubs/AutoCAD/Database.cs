@@ -145,7 +145,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Extents3d SpaceExtents(string layout)
         {
             var boxes = ((BlockTable)BlockTableId.Obj)[layout].Obj is BlockTableRecord space
-                ? space.Select(i => ((Entity)i.Obj).Bounds).Where(b => b.HasValue).Select(b => b.Value).ToList()
+                ? space.Select(i => i.Obj.Bounds).Where(b => b.HasValue).Select(b => b.Value).ToList()
                 : new List<Extents3d>();
             if (boxes.Count == 0) return new Extents3d(Point3d.Origin, Point3d.Origin);
             var e = boxes[0];
