@@ -280,13 +280,13 @@ namespace lorlaVik
                 {
                     jppo.UserInputControls |= UserInputControls.NullResponseAccepted;
                 }
-                JigGetPoint tableJig = new JigGetPoint(jigdbs, ppo.BasePoint, jppo);
-                PromptResult ppr = AcadApp.DocumentManager.MdiActiveDocument.Editor.Drag(tableJig);
+                JigGetPoint jig = new JigGetPoint(jigdbs, ppo.BasePoint, jppo);
+                PromptResult ppr = AcadApp.DocumentManager.MdiActiveDocument.Editor.Drag(jig);
                 stat = ppr.Status;
                 //判断选点
                 if (stat == PromptStatus.OK) // 正确点击的情况
                 {
-                    out_bspt = Coords.ToUCS(tableJig.dragPoint);
+                    out_bspt = Coords.ToUCS(jig.dragPoint);
                 }
                 else if (stat == PromptStatus.Keyword) // 关键字情况
                 {

@@ -220,14 +220,11 @@ namespace lorlaVik
             {
                 RegistryKey rk = baseRegistryKey.OpenSubKey(subKey);
 
-                string[] SubKeys;
-
                 // null means the subkey is missing, while an empty array means a subkey with no
                 // children.
                 if (rk != null)
                 {
-                    using (rk) SubKeys = rk.GetSubKeyNames();
-                    return SubKeys;
+                    using (rk) return rk.GetSubKeyNames();
                 }
                 else
                     return null;
@@ -249,12 +246,9 @@ namespace lorlaVik
             {
                 RegistryKey rk = baseRegistryKey.OpenSubKey(subKey);
 
-                string[] SubKeys;
-
                 if (rk != null)
                 {
-                    using (rk) SubKeys = rk.GetValueNames();
-                    return SubKeys;
+                    using (rk) return rk.GetValueNames();
                 }
                 else
                     return null;

@@ -150,8 +150,8 @@ namespace lorlaVik
             {
                 foreach (ObjectId id in ids)
                 {
-                    DBObject acTextNew = tr.GetObject(id, OpenMode.ForRead);
-                    dbs.Add(acTextNew.Clone() as DBObject);
+                    DBObject obj = tr.GetObject(id, OpenMode.ForRead);
+                    dbs.Add(obj.Clone() as DBObject);
                 }
                 tr.Commit();
             }

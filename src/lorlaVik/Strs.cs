@@ -53,10 +53,10 @@ namespace lorlaVik
             }
             // The text is reversed to collect the trailing non-digits and then the last digit run.
             // For example, "A11B2C" gives "2C".
-            var numsP2 = new string(text.Reverse().ToArray());
+            var reversed = new string(text.Reverse().ToArray());
 
-            var str = new string(numsP2.TakeWhile(n => !Char.IsNumber(n)).ToArray());
-            var num = new string(numsP2.Skip(str.Length).TakeWhile(n => Char.IsNumber(n)).ToArray());
+            var str = new string(reversed.TakeWhile(n => !Char.IsNumber(n)).ToArray());
+            var num = new string(reversed.Skip(str.Length).TakeWhile(n => Char.IsNumber(n)).ToArray());
 
             StringBuilder sb = new StringBuilder();
             sb.Append(str); sb.Append(num);
@@ -76,10 +76,9 @@ namespace lorlaVik
             {
                 return text;
             }
-            var numsP2 = new string(text.ToArray());
             // Takes the part before the first digit. For example, "11" gives "" and "A11" gives
             // "A".
-            return new string(numsP2.TakeWhile(n => !Char.IsNumber(n)).ToArray());
+            return new string(text.TakeWhile(n => !Char.IsNumber(n)).ToArray());
         }
     }
 }

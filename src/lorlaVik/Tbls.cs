@@ -862,12 +862,12 @@ namespace lorlaVik
                 // Stored as given, so the font file name is not checked.
                 txtstylCur.FileName = font;
                 txtst.UpgradeOpen();
-                ObjectId LytrId = txtst.Add(txtstylCur);
+                ObjectId txtstylId = txtst.Add(txtstylCur);
                 tr.AddNewlyCreatedDBObject(txtstylCur, true);
                 if (cmdecho)
                     ed.WriteMessage("\nTextsyle \"{0}\" added.", textstylename);
                 tr.Commit();
-                return LytrId;
+                return txtstylId;
             }
         }
         #endregion

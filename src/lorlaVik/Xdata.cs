@@ -379,7 +379,7 @@ namespace lorlaVik
         /// Replaces the entry at nth and keeps its type code. db must be open for write. Errors
         /// such as an out-of-range nth are only reported through EDs.Princ and are not rethrown.
         /// </summary>
-        public static void Set(DBObject db, int nth, string appname, Object defaultvalue)
+        public static void Set(DBObject db, int nth, string appname, Object value)
         {
             try
             {
@@ -395,7 +395,7 @@ namespace lorlaVik
                 // Nothing is written when the object has no XData for appname.
                 if (rb == null) return;
                 TypedValue[] values = rb.AsArray();
-                values[nth] = new TypedValue(values[nth].TypeCode, defaultvalue);
+                values[nth] = new TypedValue(values[nth].TypeCode, value);
                 // Then save
                 rb = new ResultBuffer(values);
                 db.XData = rb;
