@@ -28,14 +28,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public void Update() { }
     }
 
-    public class MainWindow { public IntPtr Handle => IntPtr.Zero; }
-
     public static class Application
     {
         static readonly Dictionary<string, object> Vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
         public static StatusBar StatusBar { get; } = new StatusBar();
-        public static MainWindow MainWindow { get; } = new MainWindow();
+        public static Window MainWindow { get; } = new Window();
         public static event EventHandler Idle;
         public static event EventHandler BeginQuit;
         public static event EventHandler QuitWillStart;
@@ -84,7 +82,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
     public static class Application
     {
         public static DocumentCollection DocumentManager => ApplicationServices.Application.DocumentManager;
-        public static MainWindow MainWindow => ApplicationServices.Application.MainWindow;
+        public static Windows.Window MainWindow => ApplicationServices.Application.MainWindow;
         public static object GetSystemVariable(string name) => ApplicationServices.Application.GetSystemVariable(name);
         public static void SetSystemVariable(string name, object value) => ApplicationServices.Application.SetSystemVariable(name, value);
         public static bool? ShowModalWindow(IntPtr owner, object window, bool persist) =>
@@ -94,6 +92,8 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
 namespace Autodesk.AutoCAD.Windows
 {
+    public class Window { public IntPtr Handle => IntPtr.Zero; }
+
     public enum IconType { None = 0, Information = 1, Warning = 2, Critical = 3 }
     public enum TrayItemBubbleWindowCloseReason { FailedToCreate = 0, NoIcons = 1, TimedOut = 2, ClosedByUser = 3, HyperlinkClicked = 4, DocumentDeactivated = 5 }
 

@@ -199,16 +199,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public SelectionFilter(TypedValue[] values) { Values = values; }
     }
 
-    public class ViewTableRecord : SymbolTableRecord
-    {
-        public Point2d CenterPoint { get; set; }
-        public double Height { get; set; } = 10;
-        public double Width { get; set; } = 10;
-        public Point3d Target { get; set; }
-        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
-        public double ViewTwist { get; set; }
-    }
-
     public partial class Editor
     {
         /// <summary>Where answers come from: standard input for the host, a StringReader for tests.</summary>

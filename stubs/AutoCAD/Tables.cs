@@ -13,6 +13,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string Name { get; set; } = "";
     }
 
+    public class ViewTableRecord : SymbolTableRecord
+    {
+        public Point2d CenterPoint { get; set; }
+        public double Height { get; set; } = 10;
+        public double Width { get; set; } = 10;
+        public Point3d Target { get; set; }
+        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
+        public double ViewTwist { get; set; }
+    }
+
     public abstract class SymbolTable : DBObject, IEnumerable<ObjectId>
     {
         internal readonly List<ObjectId> Records = new List<ObjectId>();
