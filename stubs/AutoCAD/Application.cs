@@ -22,12 +22,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public int Count => MdiActiveDocument == null ? 0 : 1;
     }
 
-    public class StatusBar
-    {
-        public List<TrayItem> TrayItems { get; } = new List<TrayItem>();
-        public void Update() { }
-    }
-
     public static class Application
     {
         static readonly Dictionary<string, object> Vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -93,6 +87,12 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 namespace Autodesk.AutoCAD.Windows
 {
     public class Window { public IntPtr Handle => IntPtr.Zero; }
+
+    public class StatusBar
+    {
+        public List<TrayItem> TrayItems { get; } = new List<TrayItem>();
+        public void Update() { }
+    }
 
     public enum IconType { None = 0, Information = 1, Warning = 2, Critical = 3 }
     public enum TrayItemBubbleWindowCloseReason { FailedToCreate = 0, NoIcons = 1, TimedOut = 2, ClosedByUser = 3, HyperlinkClicked = 4, DocumentDeactivated = 5 }
