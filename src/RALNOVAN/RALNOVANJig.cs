@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
 using lorlaVik;
 
-using Plugins = Autodesk.AutoCAD.ApplicationServices;
+using acApp = Autodesk.AutoCAD.ApplicationServices;
 
 
 using AcadException = Autodesk.AutoCAD.Runtime.Exception;
@@ -23,7 +23,7 @@ namespace RALNOVAN
         /// Read once, when the class is first used. Later UCS changes or document switches do not
         /// reach ArrayMatrix.
         /// </summary>
-        public static Matrix3d UCS = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
+        public static Matrix3d UCS = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
 
         /// <summary>
         /// 生成矩阵阵列图
@@ -53,7 +53,7 @@ namespace RALNOVAN
             ObjectId inc_id, ref Point3d bspt, Point3d sept, string kword, ref string retkword, int NumberRow = 0, int NumberCol = 0)
         {
             Database acCurDb = HostApplicationServices.WorkingDatabase;
-            Editor ed = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            Editor ed = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             // Both counts zero means the third point must still be picked. Any nonzero count makes
             // stat OK, so the given counts replace the third pick and the copies are made.
             PromptStatus stat = NumberRow == 0 && NumberCol == 0 ? PromptStatus.None : PromptStatus.OK;
@@ -127,7 +127,7 @@ namespace RALNOVAN
                 // Angle from bspt to sept. It tilts the grid in the Rotation layout.
                 var chanAng = Point3dExtensions.GetAngleTo(bspt, sept);
                 RALNOVANRectangArrayThirdPoint newJig = new RALNOVANRectangArrayThirdPoint(entities, inc_ent, bspt, sept, jppo, retkword);
-                PromptResult pt = stat == PromptStatus.None ? Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig) : null;
+                PromptResult pt = stat == PromptStatus.None ? acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig) : null;
                 if (pt != null) stat = pt.Status;
 
                 if (stat == PromptStatus.Keyword)
@@ -354,7 +354,7 @@ namespace RALNOVAN
             string kword, ref string retkword)
         {
             Database acCurDb = HostApplicationServices.WorkingDatabase;
-            Editor ed = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            Editor ed = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
             PromptStatus stat = PromptStatus.None;
 
@@ -399,7 +399,7 @@ namespace RALNOVAN
             QuickIncreaseCopySecondPoint newJig =
                 new QuickIncreaseCopySecondPoint(entities, inc_ent, out_bspt, jppo, retkword);
 
-            PromptResult pt = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig);
+            PromptResult pt = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig);
 
             source.UnHightlight();
 
@@ -572,7 +572,7 @@ namespace RALNOVAN
         public static PromptStatus QuickIncreaseCopyGetBasePoint(ObjectIdCollection ids, ObjectId inc_id, ref Point3d out_bspt, string kword, ref string retkword, string type)
         {
             Database acCurDb = HostApplicationServices.WorkingDatabase;
-            Editor ed = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            Editor ed = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
             PromptStatus stat = PromptStatus.None;
 
@@ -624,7 +624,7 @@ namespace RALNOVAN
 
                 ent.Visible = true;
 
-                PromptResult pt = Plugins.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig);
+                PromptResult pt = acApp.Core.Application.DocumentManager.MdiActiveDocument.Editor.Drag(newJig);
 
                 stat = pt.Status;
 

@@ -12,7 +12,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 
 using AEnt = Autodesk.AutoCAD.DatabaseServices.Entity;
-using ADoc = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace lorlaVik
 {
@@ -722,7 +722,7 @@ namespace lorlaVik
         public static bool PurgeBlock(string BlockName, bool RenameIfUnSuccess = false, bool eng = true)
         {
             bool ok = false;
-            Database db = ADoc.DocumentManager.MdiActiveDocument.Database;
+            Database db = AcApp.DocumentManager.MdiActiveDocument.Database;
             Transaction tr = db.TransactionManager.StartTransaction();
             using (tr)
             {
@@ -765,7 +765,7 @@ namespace lorlaVik
         #region Layer
         public static ObjectId AddLayer(string layername, bool isplottable = true, short colorIndex = 0, bool cmdecho = false)
         {
-            Document doc = ADoc.DocumentManager.MdiActiveDocument;
+            Document doc = AcApp.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             Transaction tr = db.TransactionManager.StartTransaction();
@@ -831,7 +831,7 @@ namespace lorlaVik
         }
         public static ObjectId AddTextStyle(string textstylename, string font = "Arial.ttf", bool cmdecho = false)
         {
-            Document doc = ADoc.DocumentManager.MdiActiveDocument;
+            Document doc = AcApp.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             Transaction tr = db.TransactionManager.StartTransaction();
